@@ -1,0 +1,51 @@
+using System;
+using BelveNex.Plugins.Runtime;
+using BelveNex.Plugins.Dissection.Activities.BrowserSelenium;
+using BelveNex.Plugins.Dissection.Binders.BrowserSelenium;
+using BelveNex.Plugins.Utilities;
+using BelveNex.Plugins.Dissection.Shelob.Adapters;
+using BelveNex.Resources.Plugins.Web;
+
+namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
+{
+	[ActivityRuntime(Executes = typeof(DuplicateTabActivity))]
+	public class DuplicateTabRuntime : ActivityRuntime
+	{
+		protected override void ExecuteStep(ExecuteArgs args)
+		{
+			var binder = (DuplicateTabBinder) args.Binder;
+			Log(R.ActivityRunningBrowserDuplicateTab);
+			Progress = 20;
+			string session = binder.SessionName;
+
+			var browser = (BrowserAdapter) GetSession(session);
+			if (!browser.IsValid) throw new ActivityException(BrowserError.IsNotValid, R.ErrorBrowserClosed_f, session);
+
+			Progress = 50;
+			// The ready wait below asks the same adapter for IsReady right after DuplicateTab.
+			browser.DuplicateTab();
+
+			var delay = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
+			bool success = false;
+
+			try
+			{
+				success = delay.DoWhile(() =>
+				{
+					// Messages are pumped on every poll so the UI keeps working while the new tab
+					// loads.
+					PumpMessages();
+					if (IsTaskAborting) throw new AmAbortException();
+					if (Progress < 80) Progress += 5;
+					return browser.IsReady;
+				});
+			}
+			catch
+			{
+				throw new ActivityException(BrowserError.TabLoadFailed, R.ErrorBrowserPageLoadFailed);
+			}
+
+			Progress = 90;
+		}
+	}
+}
