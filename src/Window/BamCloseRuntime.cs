@@ -74,7 +74,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
                         try
                         {
                             uint pid = 0;
-                            Windows.GetWindowThreadProcessId(hwnd, ref pid);
+                            Windows.GetWindowThreadProcessId(hwnd, out pid);
 
                             // A zero pid means the window thread could not be resolved, so no
                             // process is killed and the close is reported as failed.
