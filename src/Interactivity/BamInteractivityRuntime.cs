@@ -10,8 +10,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
     using Accessibility;
     using Binders.Interactivity;
     using Plugins;
-    using Resources.Dissection;
-    using Runtime;
+    using BelveNex.Resources.Plugins.Dissection;
+    using BelveNex.Plugins.Runtime;
 
     [ComVisible(false)]
     public abstract class BamInteractivityRuntime : ActivityRuntime
@@ -34,7 +34,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
         protected virtual void FocusWindow(IntPtr hwnd)
         {
             this.Log(R.BringingWindowToFront);
-            Utilities.WinApi.Windows.SetForegroundWindow(hwnd);
+            BelveNex.Utilities.WinApi.Windows.SetForegroundWindow(hwnd);
         }
 
         #region Object Helpers

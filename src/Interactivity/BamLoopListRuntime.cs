@@ -97,7 +97,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
             {
                 // Each window is disposed when its block ends, even after the break, so only the
                 // found node is carried out of the loop.
-                using (IWindow window = Engine.FromWindowHandle(GetAccessibilityEngine(binder.AccessibilityEngine), hWnd))
+                using (IWindow window = Engine.FromWindowHandle(GetAccessibilityEngine(binder.Engine), hWnd))
                 {
                     if (window == null)
                     {

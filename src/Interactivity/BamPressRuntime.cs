@@ -6,8 +6,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
     using Binders.Interactivity;
     using Dissection.Activities.Interactivity;
     using Plugins;
-    using Resources.Dissection;
-    using Runtime;
+    using BelveNex.Resources.Plugins.Dissection;
+    using BelveNex.Plugins.Runtime;
 
     [ComVisible(false)]
     [ActivityRuntime(

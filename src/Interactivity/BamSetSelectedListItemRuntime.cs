@@ -8,8 +8,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
     using Accessibility;
     using Binders.Interactivity;
     using Plugins;
-    using Resources.Dissection;
-    using Runtime;
+    using BelveNex.Resources.Plugins.Dissection;
+    using BelveNex.Plugins.Runtime;
 
     [ComVisible(false)]
     [ActivityRuntime(
@@ -84,10 +84,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                                 matchFound = rPattern.IsMatch(item.Text ?? "");
                             else if (binder.SelectionMode == ListItemSelectionMode.SELECT_FIRST)
                             {
-                                // First mode only remembers the latest matching item here and
-                                // selects it after the loop, so with several matches it ends up on
-                                // the last one.
-                                if (rPattern.IsMatch(item.Text ?? ""))
+                                // First mode only remembers the first matching item here and
+                                // selects it after the loop.
+                                if (firstMatchingItem == null && rPattern.IsMatch(item.Text ?? ""))
                                 {
                                     firstMatchingItem = item;
                                     foundMatch = true;
@@ -222,9 +221,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                                             if (binder.SelectionMode == ListItemSelectionMode.SELECT_FIRST)
                                             {
                                                 // In first mode the match is deferred, as in the
-                                                // list branch, and the last matching row wins.
+                                                // list branch, and the first matching row wins.
                                                 matchFound = false;
-                                                firstMatchingItem = item;
+                                                firstMatchingItem = firstMatchingItem ?? item;
                                                 foundMatch = true;
                                             }
                                             break;

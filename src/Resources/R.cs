@@ -30,5 +30,22 @@ namespace BelveNex.Resources.Plugins.Dissection
         public const string GettingWindowList = "Getting the window list.";
         public const string SortingItems = "Sorting items.";
         public const string ErrorInvalidNumber_f = "The value '{1}' of {0} is not a whole number.";
+        public const string ErrorObjectNotFound = "No matching object was found.";
+        public const string ErrorObjectNotValid = "The object is not of a kind that this step works on.";
+        public const string ErrorNoneSelected = "No item is selected.";
+        public const string ErrorCannotCheck = "The object could not be checked or unchecked.";
+        public const string ErrorCannotSelect = "The item could not be selected.";
+        public const string ErrorCannotSetValue = "The object's text could not be set.";
+        public const string NoMatchFound = "No item matches the pattern.";
+        public const string IndexOutOFRange = "No item has that index.";
+        public const string BringingWindowToFront = "Bringing the window to the front.";
+        public const string PerformingAction = "Performing the action.";
+        public const string FocusingItem = "Focusing the object.";
+        public const string TraversingSelection = "Reading the selected items.";
+        public const string GettingText = "Getting the text.";
+        public const string RepositioningCursor = "Moving the mouse cursor to the object.";
+        public const string PressingButton = "Pressing the object.";
+        public const string SelectingItem = "Selecting the object.";
+        public const string SettingText = "Setting the text.";
     }
 }

@@ -48,6 +48,15 @@ namespace BelveNex.Accessibility
         IWindow Window { get; }
         bool Matches(IEnumerable<PropertyMatchRule> rules);
         IEnumerable<INode> Find(IEnumerable<PropertyMatchRule> rules, Func<INode, bool> visit, bool recursive);
+
+        /// <summary>Gives the node the keyboard focus, bringing its window to the front.</summary>
+        void Focus();
+
+        /// <summary>Scrolls the node's container until the node is on screen.</summary>
+        void ScrollIntoView();
+
+        /// <summary>Chooses which text <see cref="IEditableText.Text"/> reads and sets: the inner text (the name) or the value.</summary>
+        void SetInnerText(bool innerText);
     }
 
     public interface IWindow : INode
@@ -70,6 +79,16 @@ namespace BelveNex.Accessibility
         protected abstract string Type { get; }
         protected abstract string ClassName { get; }
         protected abstract string ParentPath { get; }
+
+        /// <summary>Whether the node's text is its inner text (see <see cref="SetInnerText"/>).</summary>
+        protected bool InnerText { get; private set; }
+
+        public void SetInnerText(bool innerText) => InnerText = innerText;
+
+        public abstract void Focus();
+
+        /// <summary>A window is not scrolled.</summary>
+        public virtual void ScrollIntoView() { }
 
         public IEnumerable<NodeProperty> Properties => new[]
         {
@@ -144,6 +163,8 @@ namespace BelveNex.Accessibility
             Source.Children.Select(c => (INode)new WindowNode(c))
                 .Concat(Source.Objects.Select(o => ObjectNode.Create(o, this)));
 
+        public override void Focus() => BelveNex.Utilities.WinApi.Windows.SetForegroundWindow(Handle);
+
         protected override string Name => Source.Title;
         protected override string Value => "";
         protected override string Type => "Window";
@@ -163,7 +184,60 @@ namespace BelveNex.Accessibility
             Owner = owner;
         }
 
-        public static INode Create(DesktopObject source, WindowNode owner) => new ObjectNode(source, owner);
+        /// <summary>The node of the object's kind, by its type (see <see cref="ControlTypes"/>).</summary>
+        public static INode Create(DesktopObject source, WindowNode owner)
+        {
+            switch (source.Type.ToLowerInvariant())
+            {
+                case "button": case "pushbutton": case "splitbutton": case "menuitem":
+                    return new ButtonNode(source, owner);
+                case "checkbox": return new CheckBoxNode(source, owner);
+                case "text": return new LabelNode(source, owner);
+                case "edit": return new EditNode(source, owner);
+                case "combobox": return new ComboBoxNode(source, owner);
+                case "list": return new ListViewNode(source, owner);
+                case "listitem": return new ListItemNode(source, owner);
+                case "datagrid": return new GridNode(source, owner);
+                case "table": return new TableNode(source, owner);
+                case "dataitem": case "row": return new GridRowNode(source, owner);
+                case "tree": return new TreeViewNode(source, owner);
+                case "treeitem": return new TreeItemNode(source, owner);
+                default: return new ObjectNode(source, owner);
+            }
+        }
+
+        /// <summary>The object takes the focus from every other object of the desktop, and its window comes to the front.</summary>
+        public override void Focus()
+        {
+            foreach (var o in Desktop.Current.AllWindows.SelectMany(w => w.Objects).SelectMany(o => o.SelfAndDescendants))
+                o.Focused = false;
+            Source.Focused = true;
+            Owner.Focus();
+        }
+
+        /// <summary>A hidden (scrolled out) object comes on screen.</summary>
+        public override void ScrollIntoView() => Source.Visible = true;
+
+        /// <summary>A left click on the object: it takes the focus.</summary>
+        internal virtual void Click() => Focus();
+
+        /// <summary>
+        /// Selects the object in its container: the others lose their selection unless the object is
+        /// added to a multi-select container; a combo box shows its selected item.
+        /// </summary>
+        internal void Select(DesktopObject container, bool selected, bool add)
+        {
+            if (selected && !(add && container.MultiSelect))
+                foreach (var other in container.SelfAndDescendants)
+                    other.Selected = false;
+            Source.Selected = selected;
+            if (selected && string.Equals(container.Type, "ComboBox", StringComparison.OrdinalIgnoreCase))
+                container.Value = Source.Name;
+        }
+
+        protected T Node<T>(DesktopObject source) where T : class => source == null ? null : Create(source, Owner) as T;
+
+        protected IEnumerable<ISelectable> ItemsOf(DesktopObject container) => container.Children.Select(c => Create(c, Owner)).OfType<ISelectable>();
 
         public override IntPtr ObjectHandle => Source.Handle;
         public override IWindow Window => Owner;

@@ -255,6 +255,9 @@ namespace BelveNex.Utilities.WinApi.NativeMethods
         public bool MultiSelect { get; set; }
         public int Presses { get; set; }
 
+        /// <summary>A text field or combo box whose text cannot be typed over.</summary>
+        public bool ReadOnly { get; set; }
+
         /// <summary>Column headers of a list view or grid, or the cell texts of an item or row.</summary>
         public List<string> Columns { get; } = new List<string>();
 
@@ -280,6 +283,7 @@ namespace BelveNex.Utilities.WinApi.NativeMethods
                 Focused = (bool?)element.Attribute("focused") ?? false,
                 MultiSelect = (bool?)element.Attribute("multiselect") ?? false,
                 Presses = (int?)element.Attribute("presses") ?? 0,
+                ReadOnly = (bool?)element.Attribute("readonly") ?? false,
             };
             if (element.Attribute("bounds") != null)
             {
@@ -310,6 +314,7 @@ namespace BelveNex.Utilities.WinApi.NativeMethods
                 Focused ? new XAttribute("focused", "true") : null,
                 MultiSelect ? new XAttribute("multiselect", "true") : null,
                 Presses > 0 ? new XAttribute("presses", Presses) : null,
+                ReadOnly ? new XAttribute("readonly", "true") : null,
                 Columns.Select(c => new XElement("column", c)),
                 Children.Select(c => c.ToXml()));
         }
