@@ -42,7 +42,7 @@ namespace BelveNex.Accessibility
     {
         IEnumerable<string> ColumnHeaders { get; }
         bool CanMultipleSelect { get; }
-        IListItem SelectedItem { get; set; }
+        IListItem SelectedItem { set; }
     }
 
     public interface IListItem : ISelectable
@@ -64,7 +64,7 @@ namespace BelveNex.Accessibility
 
         /// <summary>The text of the cell in the row and column (both from 0).</summary>
         string GetItemName(int row, int column);
-        IGridRow SelectedItem { get; set; }
+        IGridRow SelectedItem { set; }
     }
 
     public interface IGridRow : ISelectable
@@ -163,10 +163,8 @@ namespace BelveNex.Accessibility
 
         public IListItem SelectedItem
         {
-            get => Items.OfType<IListItem>().FirstOrDefault(i => i.IsSelected);
             set => ((ObjectNode)value).Select(Source, true, false);
         }
-
     }
 
     /// <summary>An item of a list view or combo box; it is checked through its selection.</summary>
@@ -221,7 +219,6 @@ namespace BelveNex.Accessibility
 
         public IGridRow SelectedItem
         {
-            get => Items.OfType<IGridRow>().FirstOrDefault(r => r.IsSelected);
             set => ((ObjectNode)value).Select(Source, true, false);
         }
     }
@@ -285,7 +282,7 @@ namespace BelveNex.Accessibility
                 var items = Source.Children.Where(IsItem).ToList();
                 if (items.Count > 0 && !Source.Expanded)
                 {
-                    expandedBefore = expandedBefore ?? false;
+                    expandedBefore ??= false;
                     Source.Expanded = true;
                 }
                 return items.Select(i => (ISelectable)Create(i, Owner));

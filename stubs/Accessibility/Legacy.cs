@@ -8,8 +8,7 @@ namespace BelveNex.Accessibility
 {
     public enum ClickType
     {
-        Left,
-        Right
+        Left
     }
 
     public static class Legacy
