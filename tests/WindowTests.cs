@@ -28,6 +28,7 @@ namespace BelveNex.Plugins.Dissection.Tests
     <window class='MDIClient' bounds='0,60,1280,840'>
       <window title='January' class='LedgerDoc' mdichild='true' bounds='10,10,600,400' />
       <window title='February' class='LedgerDoc' mdichild='true' state='minimized' bounds='40,40,600,400' />
+      <window title='March' class='LedgerDoc' mdichild='true' bounds='70,70,600,400' />
     </window>
   </window>
   <window title='Updater' class='UpdaterWnd' pid='900044' visible='false' bounds='500,500,300,200' />
@@ -120,6 +121,12 @@ namespace BelveNex.Plugins.Dissection.Tests
             task.Run<BamRestoreActivity>(Binder("February"));
             Assert.Equal(WindowState.Normal, TestTask.Window("February").State);
             Assert.Equal(WindowState.Maximized, january.State);
+
+            Windows.ShowWindow(TestTask.Window("March").Handle, BelveNex.Utilities.WinApi.Enum.SW.MINIMIZE);
+            task.Run<BamFocusActivity>(new FocusBinder { WindowTitleSpec = "March" });
+            Assert.Equal(WindowState.Normal, TestTask.Window("March").State);
+            Assert.Equal("March", TestTask.Window("Ledger").Children[0].Children[0].Title);
+            Assert.Equal("Ledger", Desktop.Current.Foreground.Title);
         }
 
         [Fact]
