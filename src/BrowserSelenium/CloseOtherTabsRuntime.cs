@@ -8,6 +8,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium;
 /// <summary>
 /// Closes every tab except the current one in the named browser session.
 /// </summary>
+[ActivityRuntime(Executes = typeof(Dissection.Activities.BrowserSelenium.CloseOtherTabsActivity))]
 public class CloseOtherTabsRuntime : ActivityRuntime
 {
 	#region implemented abstract members of ActivityRuntime

@@ -31,7 +31,10 @@ namespace BelveNex.Plugins.Utilities
             }
         }
     }
+}
 
+namespace BelveNex.Plugins.Runtime
+{
     public static class ThreadExecution
     {
         /// <summary>Runs the action on its own STA thread, keeps the step responsive while waiting, and rethrows its error.</summary>

@@ -1,0 +1,48 @@
+namespace BelveNex.Plugins.Dissection
+{
+    /// <summary>Error codes of the browser steps; where the steps name one error several ways, the names share a value.</summary>
+    public enum BrowserError
+    {
+        FindCriteriaNotSet = 201,
+        NoCriteria = FindCriteriaNotSet,
+        NoCheckCriteriaSpecified = FindCriteriaNotSet,
+        Error_OneCriteriaMustBeDefined = FindCriteriaNotSet,
+        FindNoMatches = 202,
+        NoMatches = FindNoMatches,
+        ElementNotFound = FindNoMatches,
+        Error_NoMatchingObjects = FindNoMatches,
+        FindMultiMatches = 203,
+        MultiMatches = FindMultiMatches,
+        MultipleMatch = FindMultiMatches,
+        Error_TooManyMatches = FindMultiMatches,
+        NotEnoughMatches = 204,
+        NotEnoughMatches_f = NotEnoughMatches,
+        NotEnoughMatch = NotEnoughMatches,
+        Error_MatchIndexOutOfRange_f = NotEnoughMatches,
+        BrowserClosed_f = 205,
+        IsNotValid = BrowserClosed_f,
+        ElementAccessFail = BrowserClosed_f,
+        SessionInvalid = BrowserClosed_f,
+        PageLoadFailed = 206,
+        TabLoadFailed = PageLoadFailed,
+        NavigationFailed = PageLoadFailed,
+        Error_WaitExceptionOccured = PageLoadFailed,
+        WaitFailed = 207,
+        OperationTimeout = WaitFailed,
+        OperationTimedOut = WaitFailed,
+        VariableIsNotTable = 208,
+        AttributeNotCheckbox = 209,
+        ElementNotSelect = 210,
+        VariableIsNotMenu = 211,
+        ElementDoesNotSupportMultiSelect = 212,
+        IndexOutOfRange = 213,
+        IENotSupported = 214,
+        NoScriptFileSelected = 215,
+        FileNotFound = 216,
+        Error_UnexpectedResult = 217,
+        Error_NotEnoughArguments = 218,
+        Error_AutoObjectCreation = 219,
+        Error_BrowserExecutionFailure = 220,
+        Error_BrowserNotFound = 221
+    }
+}

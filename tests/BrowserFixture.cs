@@ -1,0 +1,73 @@
+using System;
+using System.IO;
+using System.Linq;
+using BelveNex.Plugins.Dissection.Activities.BrowserSelenium;
+using BelveNex.Plugins.Dissection.Binders.BrowserSelenium;
+using BelveNex.Plugins.Dissection.Shelob;
+using BelveNex.Plugins.Runtime;
+
+namespace BelveNex.Plugins.Dissection.Tests
+{
+    /// <summary>
+    /// One headless Chromium for a test class: a task whose session "web" the tests share, on pages
+    /// written to local files. Each test starts by loading the main page again.
+    /// </summary>
+    public class BrowserFixture : IDisposable
+    {
+        private const string Page = @"<html><head><title>Fruit shop</title></head><body>
+<h1 id='head' class='big'>Fruit</h1>
+<input type='checkbox' id='fresh'>
+<select id='one'><option>Apple</option><option>Banana</option><option>Grape</option></select>
+<select id='many' multiple><option>Red apple</option><option>Banana</option><option selected>Green apple</option></select>
+<ul id='menu'><li onclick='document.title=this.textContent'>Apple pie</li><li onclick='document.title=this.textContent'>Cherry tart</li><li onclick='document.title=this.textContent'>Apple crumble</li></ul>
+<table id='prices'><tr><th>Fruit</th><th>Price</th></tr><tr><td>Apple</td><td>1.20</td><td>new</td></tr></table>
+<div id='box'><p class='item' name='p1'>one</p><p class='item'>two <b>bold</b></p></div><p class='item'>three</p>
+<button id='btn' onclick='this.textContent=""clicked""' ondblclick='this.textContent=""double""'>Press</button>
+<a id='link' href='second.html'>Next</a>
+</body></html>";
+
+        public static readonly string Folder = Path.Combine(Path.GetTempPath(), "dissection-browser-pages");
+
+        public AmRuntime Task { get; private set; }
+
+        public BrowserFixture()
+        {
+            Directory.CreateDirectory(Folder);
+            File.WriteAllText(Path.Combine(Folder, "page.html"), Page);
+            File.WriteAllText(Path.Combine(Folder, "second.html"), "<html><head><title>Second</title></head><body><p id='two'>Page two</p></body></html>");
+            Task = Start();
+            Task.Run<OpenActivity>(new OpenBinder { BrowserType = BrowserType.Chrome, Url = Url("page.html"), SessionName = "web", FinishLoading = true });
+        }
+
+        public static string Url(string page) => new Uri(Path.Combine(Folder, page)).AbsoluteUri;
+
+        /// <summary>A task on an empty desktop with the variable v declared.</summary>
+        public static AmRuntime Start() => TestTask.Start("<desktop />", "v");
+
+        /// <summary>The shared task, its log and error setting cleared, with the main page loaded again.</summary>
+        public AmRuntime Fresh()
+        {
+            Task.LogLines.Clear();
+            Task.StopOnError = false;
+            Task.Run<NavigateActivity>(new NavigateBinder { SessionName = "web", Url = Url("page.html") });
+            return Task;
+        }
+
+        public void Dispose() => Task.EndTask();
+    }
+
+    internal static class BrowserTask
+    {
+        /// <summary>The dataset's rows, cells joined by commas and rows by semicolons.</summary>
+        public static string Rows(this AmRuntime task, string dataset) =>
+            string.Join(";", task.Datasets[dataset].Rows.Select(r => string.Join(",", r.Cells)));
+
+        /// <summary>Runs the script on the page and gives its result as text.</summary>
+        public static string Js(this AmRuntime task, string script)
+        {
+            task.Datasets.Remove("js");
+            task.Run<InjectJavaScriptActivity>(new InjectJavaScriptBinder { SessionName = "web", Script = script, ResultDataset = "js" });
+            return task.Datasets.ContainsKey("js") ? task.Rows("js") : null;
+        }
+    }
+}
