@@ -15,6 +15,7 @@ namespace BelveNex.Plugins.Dissection
         MultiMatches = FindMultiMatches,
         MultipleMatch = FindMultiMatches,
         Error_TooManyMatches = FindMultiMatches,
+        MultipleMatches = FindMultiMatches,
         NotEnoughMatches = 204,
         NotEnoughMatches_f = NotEnoughMatches,
         NotEnoughMatch = NotEnoughMatches,
@@ -31,6 +32,7 @@ namespace BelveNex.Plugins.Dissection
         OperationTimeout = WaitFailed,
         OperationTimedOut = WaitFailed,
         VariableIsNotTable = 208,
+        NotTable = VariableIsNotTable,
         AttributeNotCheckbox = 209,
         ElementNotSelect = 210,
         VariableIsNotMenu = 211,
@@ -40,9 +42,14 @@ namespace BelveNex.Plugins.Dissection
         NoScriptFileSelected = 215,
         FileNotFound = 216,
         Error_UnexpectedResult = 217,
+        BrowserUnsupported = Error_UnexpectedResult,
         Error_NotEnoughArguments = 218,
+        MatchingMissing = Error_NotEnoughArguments,
         Error_AutoObjectCreation = 219,
+        AutoObjectCreateFailed = Error_AutoObjectCreation,
         Error_BrowserExecutionFailure = 220,
-        Error_BrowserNotFound = 221
+        DefaultExecFailed = Error_BrowserExecutionFailure,
+        Error_BrowserNotFound = 221,
+        WindowNotFound = 222
     }
 }

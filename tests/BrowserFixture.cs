@@ -1,9 +1,13 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net.Sockets;
+using System.Threading;
 using System.Linq;
 using BelveNex.Plugins.Dissection.Activities.BrowserSelenium;
 using BelveNex.Plugins.Dissection.Binders.BrowserSelenium;
 using BelveNex.Plugins.Dissection.Shelob;
+using BelveNex.Plugins.Dissection.Shelob.Adapters;
 using BelveNex.Plugins.Runtime;
 
 namespace BelveNex.Plugins.Dissection.Tests
@@ -21,7 +25,7 @@ namespace BelveNex.Plugins.Dissection.Tests
 <select id='many' multiple><option>Red apple</option><option>Banana</option><option selected>Green apple</option></select>
 <ul id='menu'><li onclick='document.title=this.textContent'>Apple pie</li><li onclick='document.title=this.textContent'>Cherry tart</li><li onclick='document.title=this.textContent'>Apple crumble</li></ul>
 <table id='prices'><tr><th>Fruit</th><th>Price</th></tr><tr><td>Apple</td><td>1.20</td><td>new</td></tr></table>
-<div id='box'><p class='item' name='p1'>one</p><p class='item'>two <b>bold</b></p></div><p class='item'>three</p>
+<div id='box'><p class='item' name='p1'>one</p><p class='item' id='bold'>two <b>bold</b></p></div><p class='item'>three</p>
 <button id='btn' onclick='this.textContent=""clicked""' ondblclick='this.textContent=""double""'>Press</button>
 <a id='link' href='second.html'>Next</a>
 </body></html>";
@@ -47,13 +51,50 @@ namespace BelveNex.Plugins.Dissection.Tests
         /// <summary>The shared task, its log and error setting cleared, with the main page loaded again.</summary>
         public AmRuntime Fresh()
         {
-            Task.LogLines.Clear();
             Task.StopOnError = false;
             Task.Run<NavigateActivity>(new NavigateBinder { SessionName = "web", Url = Url("page.html") });
+            Task.LogLines.Clear();
             return Task;
         }
 
-        public void Dispose() => Task.EndTask();
+        private Process debugged;
+
+        /// <summary>
+        /// A headless Chromium of its own on the page, listening on the port of the remote-debugging
+        /// endpoint setting, started on first use.
+        /// </summary>
+        public void StartDebugged()
+        {
+            if (debugged != null) return;
+            var endpoint = Environment.GetEnvironmentVariable(BrowserAdapter.DebuggerSetting);
+            var port = int.Parse(endpoint.Substring(endpoint.LastIndexOf(':') + 1));
+            var profile = Path.Combine(Folder, "profile");
+            debugged = Process.Start(new ProcessStartInfo(BrowserAdapter.GetBrowserPath(BrowserType.Chrome),
+                $"{Environment.GetEnvironmentVariable(BrowserAdapter.ArgumentsSetting)} --remote-debugging-port={port} --user-data-dir={profile} {Url("page.html")}")
+                { UseShellExecute = false, RedirectStandardError = true });
+            debugged.ErrorDataReceived += (s, e) => { };
+            debugged.BeginErrorReadLine();
+            for (var tries = 0; tries < 100 && !Listening(endpoint.Substring(0, endpoint.LastIndexOf(':')), port); tries++)
+                Thread.Sleep(100);
+        }
+
+        private static bool Listening(string host, int port)
+        {
+            try
+            {
+                using (new TcpClient(host, port)) return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
+        public void Dispose()
+        {
+            Task.EndTask();
+            if (debugged != null && !debugged.HasExited) debugged.Kill();
+        }
     }
 
     internal static class BrowserTask

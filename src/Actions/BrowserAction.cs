@@ -13,4 +13,9 @@ namespace BelveNex.Plugins.Dissection.Actions
             _ => $"the attribute '{attribute}'",
         };
     }
+
+    public static class BrowserLegacyAction
+    {
+        public static string GetAttrDescription(HtmlAttributeType type, string attribute) => BrowserAction.GetAttrDescription(type, attribute);
+    }
 }

@@ -24,6 +24,10 @@ namespace BelveNex.Resources.Plugins.Web
         public const string ActivityRunningBrowserNewTab = "Opening a new tab.";
         public const string ActivityRunningBrowserOpen_f = "Opening {0} in {1}.";
         public const string ActivityRunningBrowserRefresh = "Reloading the page.";
+        public const string ActivityRunningBrowserSet_f = "Setting {0} to {1}.";
+        public const string ActivityRunningBrowserState = "Waiting for the page to finish loading.";
+        public const string ActivityRunningBrowserStateCustomWait_f = "Waiting {0} more seconds.";
+        public const string ActivityRunningBrowserTrigger = "Clicking the element.";
         public const string ActivityRunningBrowserSelectListItem_f = "Selecting an item in session {0}.";
         public const string ActivityRunningBrowserSwitchTab = "Switching tabs.";
         public const string BrowserWaiting = "Waiting for the page to load.";

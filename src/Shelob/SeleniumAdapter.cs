@@ -116,7 +116,10 @@ namespace BelveNex.Plugins.Dissection.Shelob.Adapters.Selenium
 
         public override void AttachTo(IntPtr hwnd, string windowTitle, string url)
         {
-            Driver = WithService(s => Connect(s, Environment.GetEnvironmentVariable(DebuggerSetting)));
+            var endpoint = Environment.GetEnvironmentVariable(DebuggerSetting);
+            if (string.IsNullOrEmpty(endpoint))
+                throw new InvalidOperationException($"The setting {DebuggerSetting} names no remote-debugging endpoint to attach through.");
+            Driver = WithService(s => Connect(s, endpoint));
             attachedWindow = hwnd;
             var tabs = Driver.WindowHandles;
             foreach (var tab in tabs)
@@ -247,9 +250,21 @@ namespace BelveNex.Plugins.Dissection.Shelob.Adapters.Selenium
             }
         }
 
+        /// <summary>Ends the browser; an attached one through its debugging protocol, as quitting leaves it running.</summary>
         public override void CloseWindow()
         {
-            Driver?.Quit();
+            if (window == null && Driver is ChromiumDriver attached)
+            {
+                try
+                {
+                    attached.ExecuteCdpCommand("Browser.close", new Dictionary<string, object>());
+                }
+                catch (WebDriverException)
+                {
+                    // The browser went away before it answered.
+                }
+            }
+            else Driver?.Quit();
             End();
         }
 

@@ -17,8 +17,12 @@ namespace BelveNex.Plugins.Dissection.Shelob
     {
         /// <summary>The element's text as it is shown.</summary>
         OuterText,
+        Inner = OuterText,
+        InnerText = OuterText,
         InnerHTML,
+        InnerHtml = InnerHTML,
         TagName,
+        Tag = TagName,
         /// <summary>The attribute that the step names.</summary>
         Attribute
     }

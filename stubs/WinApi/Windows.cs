@@ -9,7 +9,7 @@ using BelveNex.Utilities.WinApi.NativeMethods;
 
 namespace BelveNex.Utilities.WinApi
 {
-    public delegate bool EnumWindowsProc(IntPtr hwnd, IntPtr lParam);
+    public delegate bool EnumWindowsProc(IntPtr hwnd, int lParam);
 
     [StructLayout(LayoutKind.Sequential)]
     public struct RECT
@@ -67,7 +67,7 @@ namespace BelveNex.Utilities.WinApi
         {
             Desktop.Find(IntPtr.Zero);
             foreach (var window in Desktop.Windows.ToList())
-                if (!callback(window.Handle, lParam))
+                if (!callback(window.Handle, lParam.ToInt32()))
                     break;
             return true;
         }
