@@ -26,8 +26,7 @@ namespace BelveNex.Plugins.Dissection.Tests
 
         public static DesktopWindow Window(string title)
         {
-            Desktop.Current.DeliverPosted(true);
-            Desktop.Current.Find(IntPtr.Zero);
+            Desktop.Current.Update(true);
             foreach (var window in Desktop.Current.AllWindows)
                 if (window.Title == title) return window;
             return null;

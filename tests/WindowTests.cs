@@ -165,21 +165,21 @@ namespace BelveNex.Plugins.Dissection.Tests
         }
 
         [Theory]
-        [InlineData(WaitType.WaitWindowOpen)]
-        [InlineData(WaitType.WaitWindowClose)]
-        [InlineData(WaitType.WaitWindowGainFocus)]
-        [InlineData(WaitType.WaitWindowLoseFocus)]
-        public void WaitEndsWhenTheWindowChanges(WaitType type)
+        [InlineData(WaitType.WaitWindowOpen, "Report", "Report")]
+        [InlineData(WaitType.WaitWindowClose, "Orders - Java", "Orders - Java")]
+        [InlineData(WaitType.WaitWindowGainFocus, "Orders - Java", "Orders - Java")]
+        [InlineData(WaitType.WaitWindowLoseFocus, "*Notepad", "Untitled - Notepad")]
+        public void WaitEndsWhenTheWindowChanges(WaitType type, string spec, string reported)
         {
             var task = Start();
             var desktop = Desktop.Current;
-            var spec = type == WaitType.WaitWindowOpen ? "Report" : type == WaitType.WaitWindowLoseFocus ? "*Notepad" : "Orders - Java";
-            desktop.Post(() =>
+            // The change is posted again when the wait first looks, so that look still sees the desktop as it was.
+            desktop.Post(() => desktop.Post(() =>
             {
                 if (type == WaitType.WaitWindowOpen) desktop.Add(new DesktopWindow { Title = "Report" });
-                if (type == WaitType.WaitWindowClose) desktop.Remove(TestTask.Window("Orders - Java"));
-                if (type != WaitType.WaitWindowOpen && type != WaitType.WaitWindowClose) Windows.SetForegroundWindow(TestTask.Window("Orders - Java").Handle);
-            });
+                else if (type == WaitType.WaitWindowClose) desktop.Remove(TestTask.Window("Orders - Java"));
+                else Windows.SetForegroundWindow(TestTask.Window("Orders - Java").Handle);
+            }));
 
             task.Run<BamWaitActivity>(new BamWaitBinder
             {
@@ -187,8 +187,7 @@ namespace BelveNex.Plugins.Dissection.Tests
                 PopulateWindowTitle = true, WindowTitleVariable = "title"
             });
 
-            Assert.Equal(type == WaitType.WaitWindowOpen ? "Report" : type == WaitType.WaitWindowLoseFocus ? "Untitled - Notepad" : "Orders - Java",
-                task.Variables["title"]);
+            Assert.Equal(reported, task.Variables["title"]);
             if (type == WaitType.WaitWindowOpen)
                 Assert.Equal("Report", desktop.Foreground.Title);
         }

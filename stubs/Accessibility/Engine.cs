@@ -51,15 +51,19 @@ namespace BelveNex.Accessibility
         public bool IsMatch(string text) => Wildcard.IsMatch(text, Value);
     }
 
+    /// <summary>Patterns with * and ? as wildcards, as the host and the accessibility library both read them.</summary>
     internal static class Wildcard
     {
-        /// <summary>Whole, case-insensitive match; an empty pattern matches anything.</summary>
-        public static bool IsMatch(string text, string pattern)
+        /// <summary>An anchored, case-insensitive pattern; empty text gives null.</summary>
+        public static Regex ToRegex(string pattern)
         {
-            if (string.IsNullOrEmpty(pattern)) return true;
+            if (string.IsNullOrEmpty(pattern)) return null;
             var regex = "^" + Regex.Escape(pattern).Replace(@"\*", ".*").Replace(@"\?", ".") + "$";
-            return Regex.IsMatch(text ?? "", regex, RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            return new Regex(regex, RegexOptions.IgnoreCase | RegexOptions.Singleline);
         }
+
+        /// <summary>Whole, case-insensitive match; an empty pattern matches anything.</summary>
+        public static bool IsMatch(string text, string pattern) => ToRegex(pattern)?.IsMatch(text ?? "") ?? true;
     }
 
     public static class Engine
@@ -75,7 +79,7 @@ namespace BelveNex.Accessibility
         public static IList<IntPtr> FindWindows(string titleSpec, string classSpec, string handleSpec, bool includeHidden = false)
         {
             var desktop = Desktop.Current;
-            desktop.Find(IntPtr.Zero);
+            desktop.Update();
             return desktop.AllWindows
                 .Where(w => w.Parent == null || w.IsMdiChild)
                 .Where(w => includeHidden || w.IsShown)

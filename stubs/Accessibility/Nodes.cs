@@ -243,15 +243,7 @@ namespace BelveNex.Accessibility
         public override IWindow Window => Owner;
 
         /// <summary>Visible when it, its containers and its window are.</summary>
-        public override bool IsVisible
-        {
-            get
-            {
-                for (var o = Source; o != null; o = o.Parent)
-                    if (!o.Visible) return false;
-                return Owner.IsVisible;
-            }
-        }
+        public override bool IsVisible => Source.IsShown && Owner.IsVisible;
 
         public override BoundingRect BoundingRectangle
         {

@@ -119,13 +119,7 @@ namespace BelveNex.Plugins.Runtime
         }
 
         /// <summary>An anchored, case-insensitive pattern with * and ? as wildcards; empty text gives null.</summary>
-        public Regex GetRegexFromExpression(string expression)
-        {
-            var text = ExpandBelveNexString(expression);
-            if (string.IsNullOrEmpty(text)) return null;
-            var pattern = Regex.Escape(text).Replace(@"\*", ".*").Replace(@"\?", ".");
-            return new Regex("^" + pattern + "$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        }
+        public Regex GetRegexFromExpression(string expression) => BelveNex.Accessibility.Wildcard.ToRegex(ExpandBelveNexString(expression));
 
         public bool EvaluateIfExpression(string expression)
         {

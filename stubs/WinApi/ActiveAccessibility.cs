@@ -20,12 +20,10 @@ namespace BelveNex.Utilities.WinApi.ActiveAccessibility
             if (window == null) return null;
             var origin = window.ScreenBounds.Location;
             var at = new Point(point.X - origin.X, point.Y - origin.Y);
-            return window.Objects.SelectMany(o => o.SelfAndDescendants).LastOrDefault(o => o.Bounds.Contains(at) && Visible(o));
+            return window.Objects.SelectMany(o => o.SelfAndDescendants).LastOrDefault(o => o.Bounds.Contains(at) && o.IsShown);
         }
 
         private static bool Shows(DesktopWindow window, Point point) =>
             window.IsShown && window.State != WindowState.Minimized && window.ScreenBounds.Contains(point);
-
-        private static bool Visible(DesktopObject o) => o == null || (o.Visible && Visible(o.Parent));
     }
 }

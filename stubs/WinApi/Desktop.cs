@@ -38,14 +38,18 @@ namespace BelveNex.Utilities.WinApi.NativeMethods
         /// <summary>A posted message reaches its window's application a moment later, as a real one does.</summary>
         public void Post(Action deliver) => posted.Add(new KeyValuePair<DateTime, Action>(DateTime.UtcNow.AddMilliseconds(50), deliver));
 
-        /// <summary>Delivers the posted messages that are due, or all of them.</summary>
-        public void DeliverPosted(bool all = false)
+        /// <summary>
+        /// Brings the desktop up to date: delivers the posted messages that are due (or all of them)
+        /// and closes the windows of processes that have ended.
+        /// </summary>
+        public void Update(bool allPosted = false)
         {
-            foreach (var message in posted.Where(m => all || m.Key <= DateTime.UtcNow).ToList())
+            foreach (var message in posted.Where(m => allPosted || m.Key <= DateTime.UtcNow).ToList())
             {
                 if (posted.Remove(message))
                     message.Value();
             }
+            PruneEndedProcesses();
         }
 
         public IntPtr NewHandle() => new IntPtr(nextHandle += 0x10);
@@ -55,8 +59,7 @@ namespace BelveNex.Utilities.WinApi.NativeMethods
 
         public DesktopWindow Find(IntPtr hwnd)
         {
-            DeliverPosted();
-            PruneEndedProcesses();
+            Update();
             return hwnd == IntPtr.Zero ? null : AllWindows.FirstOrDefault(w => w.Handle == hwnd);
         }
 
@@ -155,8 +158,7 @@ namespace BelveNex.Utilities.WinApi.NativeMethods
 
         public XElement ToXml()
         {
-            DeliverPosted(true);
-            PruneEndedProcesses();
+            Update(true);
             return new XElement("desktop",
                 new XAttribute("screen", $"{Screen.Width},{Screen.Height}"),
                 new XAttribute("cursor", $"{Cursor.X},{Cursor.Y}"),
@@ -267,6 +269,9 @@ namespace BelveNex.Utilities.WinApi.NativeMethods
         public DesktopObject Parent { get; set; }
 
         public IEnumerable<DesktopObject> SelfAndDescendants => new[] { this }.Concat(Children.SelectMany(c => c.SelfAndDescendants));
+
+        /// <summary>Visible when it and every object it lies in is.</summary>
+        public bool IsShown => Visible && (Parent == null || Parent.IsShown);
 
         internal static DesktopObject Read(XElement element)
         {

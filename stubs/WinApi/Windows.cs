@@ -65,7 +65,7 @@ namespace BelveNex.Utilities.WinApi
         /// <summary>Calls back for each top-level window in z-order until the callback gives false.</summary>
         public static bool EnumWindows(EnumWindowsProc callback, IntPtr lParam)
         {
-            Desktop.Find(IntPtr.Zero);
+            Desktop.Update();
             foreach (var window in Desktop.Windows.ToList())
                 if (!callback(window.Handle, lParam.ToInt32()))
                     break;
@@ -222,7 +222,7 @@ namespace BelveNex.Utilities.WinApi
 
         public static IntPtr GetForegroundWindow()
         {
-            Desktop.Find(IntPtr.Zero);
+            Desktop.Update();
             return Desktop.Foreground?.Handle ?? IntPtr.Zero;
         }
 
