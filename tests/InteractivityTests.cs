@@ -243,6 +243,23 @@ namespace BelveNex.Plugins.Dissection.Tests
             Assert.Equal(1, Obj(button).Presses);
         }
 
+        [Fact]
+        public void PressActsInTheFirstWindowThatHoldsAMatch()
+        {
+            var task = TestTask.Start(@"<desktop>
+  <window title='Alpha Tool' class='ToolWnd' bounds='0,0,300,300' foreground='true'><object type='Button' name='Go' bounds='10,10,80,25' /></window>
+  <window title='Beta Tool' class='ToolWnd' bounds='400,0,300,300'><object type='Button' name='Stop' bounds='10,10,80,25' /></window>
+  <window title='Gamma Tool' class='ToolWnd' bounds='800,0,300,300'><object type='Button' name='Go' bounds='10,10,80,25' /></window>
+</desktop>");
+            var go = new BamInteractivityBinder { WindowTitleSpec = "????? Tool" };
+            go.ObjectProperties.Add(new ObjectProperty { Name = "Name", Value = "Go" });
+            task.Run<BamPressActivity>(go);
+            var stop = new BamInteractivityBinder { WindowClassSpec = "ToolWnd" };
+            stop.ObjectProperties.Add(new ObjectProperty { Name = "Name", Value = "Stop" });
+            task.Run<BamPressActivity>(stop);
+            Assert.Equal("1,1,0", string.Join(",", Desktop.Current.AllWindows.OrderBy(w => w.Title).Select(w => w.Objects[0].Presses)));
+        }
+
         [Theory]
         [InlineData(SelectAction.Select, null, "Apple")]
         [InlineData(SelectAction.IfTrue, "true", "Apple")]

@@ -190,10 +190,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                                 targets.Add(foundOffScreenTarget);
                             }
                         }
-                        // The loop stops at the first window with no visible matches, so windows
-                        // after it are never searched.
-                        break;
                     }
+                    if (targets.Count > 0)
+                        break;
                 }
             }
 
