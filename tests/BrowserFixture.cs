@@ -39,11 +39,16 @@ namespace BelveNex.Plugins.Dissection.Tests
             Directory.CreateDirectory(Folder);
             File.WriteAllText(Path.Combine(Folder, "page.html"), Page);
             File.WriteAllText(Path.Combine(Folder, "second.html"), "<html><head><title>Second</title></head><body><p id='two'>Page two</p></body></html>");
+            // With a query, the page opens its document again once loaded and never closes it, so it stays loading.
+            File.WriteAllText(Path.Combine(Folder, "pending.html"), "<html><body onload='if (location.search) setTimeout(function () { document.open(); }, 0)'></body></html>");
             Task = Start();
             Task.Run<OpenActivity>(new OpenBinder { BrowserType = BrowserType.Chrome, Url = Url("page.html"), SessionName = "web", FinishLoading = true });
         }
 
         public static string Url(string page) => new Uri(Path.Combine(Folder, page)).AbsoluteUri;
+
+        /// <summary>How many browser drivers run: each driven browser has one until its adapter lets it go.</summary>
+        public static int Drivers() => Process.GetProcessesByName("chromedriver").Length;
 
         /// <summary>A task on an empty desktop with the variable v declared.</summary>
         public static AmRuntime Start() => TestTask.Start("<desktop />", "v");

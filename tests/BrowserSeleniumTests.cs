@@ -1,6 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using BelveNex.Plugins.Dissection.Activities.BrowserSelenium;
 using BelveNex.Plugins.Dissection.Binders;
 using BelveNex.Plugins.Dissection.Binders.BrowserSelenium;
@@ -123,6 +125,39 @@ namespace BelveNex.Plugins.Dissection.Tests
             Assert.Equal(Page("second.html"), Url(task));
             task.Run<CloseTabActivity>(new CloseTabBinder { SessionName = "web" });
             Assert.Equal(Page("page.html"), Url(task));
+        }
+
+        [Fact]
+        public void NewTabReportsAnAbortDuringThePageWait()
+        {
+            var task = BrowserFixture.Start();
+            task.Sessions["web"] = browser.Fresh().Sessions["web"];
+            task.Abort();
+            try
+            {
+                Assert.Throws<AmAbortException>(() => task.Run<NewTabActivity>(new NewTabBinder { SessionName = "web", Url = Page("second.html"), FinishLoading = true }));
+            }
+            finally
+            {
+                browser.Task.Run<CloseTabActivity>(new CloseTabBinder { SessionName = "web" });
+            }
+        }
+
+        [Fact]
+        public void DuplicateTabFailsWhenTheNewTabNeverLoads()
+        {
+            var task = browser.Fresh();
+            task.Run<NavigateActivity>(new NavigateBinder { SessionName = "web", Url = Page("pending.html") });
+            task.Js("history.replaceState(null, '', '?stay')");
+            try
+            {
+                var ex = Assert.Throws<ActivityException>(() => task.Run<DuplicateTabActivity>(new DuplicateTabBinder { SessionName = "web" }));
+                Assert.Equal(R.ErrorBrowserWaitFailed, ex.Message);
+            }
+            finally
+            {
+                task.Run<CloseTabActivity>(new CloseTabBinder { SessionName = "web" });
+            }
         }
 
         [Fact]
@@ -251,6 +286,24 @@ namespace BelveNex.Plugins.Dissection.Tests
             binder.AddToSelection = add;
             task.Run<SelectListItemActivity>(binder);
             Assert.Equal(selected, task.Js($"return Array.from(document.getElementById('{id}').selectedOptions).map(o => o.text).join()"));
+        }
+
+        [Fact]
+        public void AnAbortEndsTheDelayAfterSelectingAListItem()
+        {
+            var task = BrowserFixture.Start();
+            task.Sessions["web"] = browser.Fresh().Sessions["web"];
+            var binder = Find<SelectListItemBinder>("one");
+            binder.SelectionMode = ListItemSelectionMode.SelectItemWithIndex;
+            binder.ActionParam = "2";
+            binder.WaitFor = true;
+            binder.DelayUnits = "20";
+            binder.DelayMeasure = DelayUnitMeasure.Seconds;
+            var watch = Stopwatch.StartNew();
+            using (new Timer(_ => task.Abort(), null, 2000, Timeout.Infinite))
+                Assert.Throws<AmAbortException>(() => task.Run<SelectListItemActivity>(binder));
+            Assert.True(watch.Elapsed < TimeSpan.FromSeconds(10));
+            Assert.Equal("Banana", browser.Task.Js("return document.getElementById('one').selectedOptions[0].text"));
         }
 
         [Theory]

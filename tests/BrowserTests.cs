@@ -1,5 +1,7 @@
+using System;
 using System.Diagnostics;
 using BelveNex.Plugins.Dissection.Activities.Browser;
+using BelveNex.Plugins.Dissection.Binders;
 using BelveNex.Plugins.Dissection.Binders.Browser;
 using BelveNex.Plugins.Dissection.Shelob;
 using BelveNex.Plugins.Dissection.Shelob.Adapters;
@@ -50,6 +52,35 @@ namespace BelveNex.Plugins.Dissection.Tests
             }
         }
 
+        [Theory]
+        [InlineData(typeof(OpenActivity), typeof(OpenBinder))]
+        [InlineData(typeof(Activities.BrowserSelenium.OpenActivity), typeof(Binders.BrowserSelenium.OpenBinder))]
+        public void OpenEndsTheBrowserWhenALaterPartFailsOrTheTaskAborts(Type activity, Type binderType)
+        {
+            BrowserOpenBinder Binder(bool wait, string titleVariable)
+            {
+                var binder = (BrowserOpenBinder)Activator.CreateInstance(binderType);
+                binder.BrowserType = BrowserType.Chrome;
+                binder.Url = Page("second.html");
+                binder.SessionName = "s";
+                binder.FinishLoading = wait;
+                binder.PopulateWindowTitle = titleVariable != null;
+                binder.WindowTitle = titleVariable;
+                return binder;
+            }
+
+            var task = TestTask.Start("<desktop />");
+            var drivers = BrowserFixture.Drivers();
+            var ex = Assert.Throws<ActivityException>(() => task.RunStep(activity, Binder(false, "undeclared")));
+            Assert.Equal("The variable 'undeclared' is not declared in the task.", ex.Message);
+            Assert.Null(TestTask.Window("Second"));
+
+            task.Abort();
+            Assert.Throws<AmAbortException>(() => task.RunStep(activity, Binder(true, null)));
+            Assert.Empty(task.Sessions);
+            Assert.Equal(drivers, BrowserFixture.Drivers());
+        }
+
         [Fact]
         public void CloseEndsTheBrowserAndItsSession()
         {
@@ -93,6 +124,17 @@ namespace BelveNex.Plugins.Dissection.Tests
             task.Sessions["web"] = browser.Task.Sessions["web"];
             var ex = Assert.ThrowsAny<BelveNexException>(() => task.Run<AttachActivity>(new AttachBinder { SessionName = session, BrowserType = type, MatchByWindowTitle = true, WindowTitle = title }));
             Assert.Contains(error, ex.GetType().Name + ex.Message);
+        }
+
+        [Fact]
+        public void AttachByAddressLetsGoOfTheBrowsersWhosePageDoesNotFit()
+        {
+            browser.StartDebugged();
+            var task = TestTask.Start(BrowserDesk);
+            var drivers = BrowserFixture.Drivers();
+            var ex = Assert.Throws<ActivityException>(() => task.Run<AttachActivity>(new AttachBinder { SessionName = "a", BrowserType = BrowserType.Chrome, MatchByUrl = true, Url = "http://*/orders*" }));
+            Assert.Equal(R.ErrorBrowserWindowNotFound, ex.Message);
+            Assert.Equal(drivers, BrowserFixture.Drivers());
         }
 
         [Fact]

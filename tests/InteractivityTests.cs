@@ -360,6 +360,7 @@ namespace BelveNex.Plugins.Dissection.Tests
             new object[] { typeof(BamSetSelectedListItemActivity), On("Type", "Tree", new BamSetSelectedListItemBinder { Index = "1" }), R.ErrorObjectNotValid },
             new object[] { typeof(BamSetSelectedTreeItemActivity), On("Type", "List", new BamSetSelectedTreeItemBinder { Pattern = "*" }), R.ErrorObjectNotValid },
             new object[] { typeof(BamLoopTreeActivity), On("Type", "List", new BamLoopTreeBinder { ResultVariable = "result" }), R.ErrorObjectNotValid },
+            new object[] { typeof(BamLoopListActivity), On("Name", "Save", new BamLoopListBinder { ResultVariable = "result" }), R.ErrorObjectNotValid },
             new object[] { typeof(BamSetSelectedTreeItemActivity), On("Type", "Tree", new BamSetSelectedTreeItemBinder { Pattern = "Kiwi" }), R.ErrorObjectNotFound },
             new object[] { typeof(BamSetSelectedListItemActivity), On("Name", "Fruit", new BamSetSelectedListItemBinder { Index = "9" }), R.IndexOutOFRange },
             new object[] { typeof(BamSetSelectedListItemActivity), On("Name", "Lines", new BamSetSelectedListItemBinder { Index = "9" }), R.IndexOutOFRange },

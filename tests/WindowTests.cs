@@ -192,6 +192,17 @@ namespace BelveNex.Plugins.Dissection.Tests
                 Assert.Equal("Report", desktop.Foreground.Title);
         }
 
+        [Fact]
+        public void AWaitFailsWhenALookFails()
+        {
+            var task = Start();
+            Assert.ThrowsAny<Exception>(() => task.Run<BamWaitActivity>(new BamWaitBinder
+            {
+                WindowTitleSpec = "*Notepad", WaitType = WaitType.WaitWindowClose, PopulateDataset = true
+            }));
+            Assert.NotNull(TestTask.Window("Untitled - Notepad"));
+        }
+
         [Theory]
         [InlineData("*Notepad", WindowStateCondition.Exists, false, true)]
         [InlineData("Report", WindowStateCondition.Exists, false, false)]

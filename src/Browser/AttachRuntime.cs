@@ -83,8 +83,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 					if(winClass != null && !String.Equals(winClass, Windows.GetWindowClassW(hwnd))) return true;
 					if(matchWinHandle > 0 && ((Int32)hwnd != matchWinHandle)) return true;
 					if(matchUrl != null) {
-						// An adapter built for a window whose address does not match is left
-						// behind without Dispose.
+						// An adapter built for a window whose address does not match is disposed.
 						BrowserAdapter adapter = BrowserAdapter.Create(hwnd);
 						if(matchUrl.IsMatch(adapter.CurrentUrl ?? String.Empty)) {
 							this.Progress = 50;
@@ -93,6 +92,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 							// not replaced by a later window.
 							return false;
 						}
+						adapter.Dispose();
 					} else {
 						this.Progress = 50;
 						matchingAdapter = BrowserAdapter.Create(hwnd);

@@ -70,9 +70,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 			if(elements.Length < 1) throw new ActivityException(BrowserError.NoMatches, R.ErrorBrowserNoMatches);
 
 			if(binder.UseSpecificMatch) {
-				// Only indexes above the count are rejected; with 4 matches, index 5 fails and
-				// index 4 picks elements[3].
-				if(matchIndex > elements.Length) {
+				// Indexes above the count or below 0 are rejected; with 4 matches, index 5 fails
+				// and index 4 picks elements[3].
+				if(matchIndex > elements.Length || matchIndex < 0) {
 					throw new ActivityException(BrowserError.NotEnoughMatches, R.ErrorBrowserNotEnoughMatches_f, matchIndex, elements.Length);
 				}
 				// An index of 0 is left as is and picks the first element, the same as index 1.

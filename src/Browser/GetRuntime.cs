@@ -89,7 +89,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 				if(binder.UseSpecificMatch) {
 					// With 4 matches, index 5 fails, index 4 picks elements[3], and index 0 picks
 					// the first.
-					if(matchIndex > elements.Length) {
+					if(matchIndex > elements.Length || matchIndex < 0) {
 						throw new ActivityException(BrowserError.NotEnoughMatches, R.ErrorBrowserNotEnoughMatches_f, matchIndex, elements.Length);
 					}
 					if(matchIndex > 0) matchIndex--;

@@ -84,58 +84,59 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 					throw new ActivityException(BrowserError.AutoObjectCreateFailed, R.ErrorBrowserAutoObjectCreateFailed);
 				}
 				if(adapter != null) {
-					adapter.NavigateTo(url);
-
-					// Wait for browser to finish loading
-					this.Log(R.BrowserWaiting);
-					// Without FinishLoading the window details are read at once, possibly before
-					// the page is loaded.
-					if(binder.FinishLoading) {
-						var repeater = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
-						Boolean result = false;
-						try {
-							result = repeater.DoWhile(
-								delegate() {
-									// Messages are pumped on each poll so the browser can keep
-									// loading while this thread waits.
-									this.PumpMessages();
-									if(this.IsTaskAborting) throw new AmAbortException();
-									if(this.Progress < 80) this.Progress += 5;
-									// Wait for the bar to load it's state
-									return adapter.IsReady;
-								}
-							);
-						}
-						catch(Exception) {
-							throw new ActivityException(BrowserError.PageLoadFailed, R.ErrorBrowserPageLoadFailed);
-						}
-
-						if(!result) throw new ActivityException(BrowserError.WaitFailed, R.ErrorBrowserWaitFailed);
-					}
-
-					this.Progress = 90;
-					IntPtr hWnd = adapter.WindowHandle;
-					String wClass = Windows.GetWindowClassW(adapter.WindowHandle);
-					String wTitle = Windows.GetWindowTextW(adapter.WindowHandle);
-
-					// Variables and dataset are written before the session is added, so a failed
-					// registration still leaves them set.
-					if(outputHandleVar != null) this.UpdateVariable(outputHandleVar, hWnd);
-					if(outputClassVar != null) this.UpdateVariable(outputClassVar, wClass);
-					if(outputTitleVar != null) this.UpdateVariable(outputTitleVar, wTitle);
-
-					if(outputDs != null) {
-						var ds = new DataSet(new[] { "WindowHandle", "WindowClass", "WindowTitle" });
-						ds.Rows.Add(ds.CreateRow(hWnd, wClass, wTitle));
-						this.CreateDataset(outputDs, ds);
-					}
-
-					// Register browser for the session's use
 					try {
+						adapter.NavigateTo(url);
+
+						// Wait for browser to finish loading
+						this.Log(R.BrowserWaiting);
+						// Without FinishLoading the window details are read at once, possibly before
+						// the page is loaded.
+						if(binder.FinishLoading) {
+							var repeater = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
+							Boolean result = false;
+							try {
+								result = repeater.DoWhile(
+									delegate() {
+										// Messages are pumped on each poll so the browser can keep
+										// loading while this thread waits.
+										this.PumpMessages();
+										if(this.IsTaskAborting) throw new AmAbortException();
+										if(this.Progress < 80) this.Progress += 5;
+										// Wait for the bar to load it's state
+										return adapter.IsReady;
+									}
+								);
+							}
+							catch(Exception e) when(e is not AmAbortException) {
+								throw new ActivityException(BrowserError.PageLoadFailed, R.ErrorBrowserPageLoadFailed);
+							}
+
+							if(!result) throw new ActivityException(BrowserError.WaitFailed, R.ErrorBrowserWaitFailed);
+						}
+
+						this.Progress = 90;
+						IntPtr hWnd = adapter.WindowHandle;
+						String wClass = Windows.GetWindowClassW(adapter.WindowHandle);
+						String wTitle = Windows.GetWindowTextW(adapter.WindowHandle);
+
+						// Variables and dataset are written before the session is added, so a failed
+						// registration still leaves them set.
+						if(outputHandleVar != null) this.UpdateVariable(outputHandleVar, hWnd);
+						if(outputClassVar != null) this.UpdateVariable(outputClassVar, wClass);
+						if(outputTitleVar != null) this.UpdateVariable(outputTitleVar, wTitle);
+
+						if(outputDs != null) {
+							var ds = new DataSet(new[] { "WindowHandle", "WindowClass", "WindowTitle" });
+							ds.Rows.Add(ds.CreateRow(hWnd, wClass, wTitle));
+							this.CreateDataset(outputDs, ds);
+						}
+
+						// Register browser for the session's use
 						this.AddSession(((GenericBinder)binder).SessionName, adapter, false);
 					}
 					catch {
-						// The adapter is disposed if registration fails, since no session owns it.
+						// The adapter is disposed if navigation, the wait, an output or registration
+						// fails, since no session owns it.
 						adapter.Dispose();
 						throw;
 					}

@@ -84,9 +84,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser
 				if (binder.UseSpecificMatch)
 				{
 					// RMatchIndex is read as 1-based: with 3 matches, 3 picks controls[2], and 4
-					// throws. Both 0 and 1 pick the first element. A negative index is not caught
-					// by this check.
-					if (specificIndex > controls.Length)
+					// throws. Both 0 and 1 pick the first element, and a negative index throws.
+					if (specificIndex > controls.Length || specificIndex < 0)
 						throw new ActivityException(BrowserError.NotEnoughMatches, R.ErrorBrowserNotEnoughMatches_f, specificIndex, controls.Length);
 
 					if (specificIndex > 0)

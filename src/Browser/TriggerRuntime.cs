@@ -62,8 +62,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser
 			if (binder.UseSpecificMatch)
 			{
 				// Same 1-based match index as in SetRuntime: 0 and 1 both pick the first element,
-				// and an index larger than the match count throws NotEnoughMatches.
-				if (specificIndex > controls.Length)
+				// and a negative index or one larger than the match count throws NotEnoughMatches.
+				if (specificIndex > controls.Length || specificIndex < 0)
 					throw new ActivityException(BrowserError.NotEnoughMatches, R.ErrorBrowserNotEnoughMatches_f, specificIndex, controls.Length);
 
 				if (specificIndex > 0)

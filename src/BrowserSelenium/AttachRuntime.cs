@@ -152,9 +152,10 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                 // we didn't get a chance to dispose because the application was deactivated while we were still
                 // trying to match - but can we even get notified in that case?  So our next success is getting a notification
                 // to dispose
+                matchingAdapter.Dispose();
                 matchingAdapter = null;
                 // The field is cleared before rethrowing, so the task-end handler will not dispose
-                // the adapter.
+                // the adapter again.
                 throw;
             }
         }

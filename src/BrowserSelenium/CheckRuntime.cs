@@ -57,7 +57,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
 			{
 				// Same 1-based match index as in the other steps: 0 and 1 both pick the first
 				// element.
-				if (specificIndex > controls.Length)
+				if (specificIndex > controls.Length || specificIndex < 0)
 					throw new ActivityException(BrowserError.NotEnoughMatches, R.ErrorBrowserNotEnoughMatches_f, specificIndex, controls.Length);
 
 				if (specificIndex > 0)

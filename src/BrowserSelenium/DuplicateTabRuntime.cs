@@ -40,10 +40,12 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
 					return browser.IsReady;
 				});
 			}
-			catch
+			catch (Exception e) when (e is not AmAbortException)
 			{
 				throw new ActivityException(BrowserError.TabLoadFailed, R.ErrorBrowserPageLoadFailed);
 			}
+
+			if (!success) throw new ActivityException(BrowserError.OperationTimeout, R.ErrorBrowserWaitFailed);
 
 			Progress = 90;
 		}

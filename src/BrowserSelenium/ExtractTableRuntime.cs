@@ -69,7 +69,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
             // of 4 matches uses elements[1].
             if (binder.UseSpecificMatch)
             {
-                if (matchNumber > elements.Length)
+                if (matchNumber > elements.Length || matchNumber < 0)
                 {
                     throw new ActivityException(BrowserError.NotEnoughMatches_f, R.ErrorBrowserNotEnoughMatches_f, matchNumber, elements.Length);
                 }

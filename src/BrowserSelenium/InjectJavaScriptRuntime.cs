@@ -55,12 +55,12 @@ public class InjectJavaScriptRuntime : ActivityRuntime
 				catch
 				{
 					// The read failure is raised through Muffle, so whether the step stops here
-					// depends on Muffle; if it continues, the binder still holds the unexpanded
-					// script.
+					// depends on Muffle; if it continues, no script is injected.
 					Muffle(() =>
 					{
 						throw new ActivityException(BrowserError.FileNotFound, string.Format(R.InjectJavaScriptFileNotFound, scriptFile));
 					});
+					return;
 				}
 
 				break;

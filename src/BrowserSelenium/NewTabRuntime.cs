@@ -67,7 +67,7 @@ public class NewTabRuntime : ActivityRuntime
 						return adapter.IsReady;
 					});
 				}
-				catch (Exception)
+				catch (Exception e) when (e is not AmAbortException)
 				{
 					throw new ActivityException(BrowserError.NavigationFailed, R.ErrorBrowserPageLoadFailed);
 				}

@@ -144,77 +144,77 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                     throw new ActivityException(BrowserError.Error_AutoObjectCreation, ActivityResources.ErrorBrowserAutoObjectCreateFailed);
                 }
 
-                // Navigation happens after Open succeeds, so the browser already exists when the
-                // URL loads.
-                adapter.NavigateTo(url);
-                Log(ActivityResources.BrowserWaiting);
-
-                if (binder.FinishLoading == true)
-                {
-                    TimeConstrainedRepeater repeater = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
-
-                    bool successful = false;
-
-                    try
-                    {
-                        successful = repeater.DoWhile(() =>
-                        {
-                            // Like buildText, this is resource intensive, and waiting can take a while,
-                            // so we want to just check this periodically and not pin it in a tight loop.
-                            PumpMessages();
-                            if (IsTaskAborting) throw new AmAbortException();
-
-                            // Progress through 40 - 80 here, really abitrarily beyond navigate/focus activities
-                            // With our timeout, this makes sense as an estimate and gives our UI indication
-                            // that it's doing something
-                            if (Progress < 80)
-                                Progress += 5;
-
-                            return adapter.IsReady;
-                        });
-                    }
-                    catch (Exception)
-                    {
-                        // A wait that throws, including the abort exception raised inside the
-                        // loop, is reported as a page-load failure.
-                        throw new ActivityException(BrowserError.Error_WaitExceptionOccured, ActivityResources.ErrorBrowserPageLoadFailed);
-                    }
-
-                    if (!successful)
-                        throw new ActivityException(BrowserError.OperationTimedOut, ActivityResources.ErrorBrowserWaitFailed);
-                }
-
-                Progress = 90;
-
-                // Window details are read only for Selenium browsers, after any wait.
-                IntPtr winHandle = adapter.WindowHandle;
-                string winClass = Windows.GetWindowClassW(adapter.WindowHandle);
-                string winText = Windows.GetWindowTextW(adapter.WindowHandle);
-
-                // Each output is written only if its Populate option gave a target name.
-                if (idVar != null) UpdateVariable(idVar, winHandle);
-                if (classVar != null) UpdateVariable(classVar, winClass);
-                if (titleVar != null) UpdateVariable(titleVar, winText);
-
-                if (ds != null)
-                {
-                    // One row whose column order matches CreateRow: handle, class, title.
-                    DataSet parameters = new DataSet("WindowHandle", "WindowClass", "WindowTitle");
-                    parameters.Rows.Add(parameters.CreateRow(winHandle, winClass, winText));
-                    CreateDataset(ds, parameters);
-                }
-
                 try
                 {
+                    // Navigation happens after Open succeeds, so the browser already exists when the
+                    // URL loads.
+                    adapter.NavigateTo(url);
+                    Log(ActivityResources.BrowserWaiting);
+
+                    if (binder.FinishLoading == true)
+                    {
+                        TimeConstrainedRepeater repeater = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
+
+                        bool successful = false;
+
+                        try
+                        {
+                            successful = repeater.DoWhile(() =>
+                            {
+                                // Like buildText, this is resource intensive, and waiting can take a while,
+                                // so we want to just check this periodically and not pin it in a tight loop.
+                                PumpMessages();
+                                if (IsTaskAborting) throw new AmAbortException();
+
+                                // Progress through 40 - 80 here, really abitrarily beyond navigate/focus activities
+                                // With our timeout, this makes sense as an estimate and gives our UI indication
+                                // that it's doing something
+                                if (Progress < 80)
+                                    Progress += 5;
+
+                                return adapter.IsReady;
+                            });
+                        }
+                        catch (Exception e) when (e is not AmAbortException)
+                        {
+                            // A wait that throws, other than for an abort, is reported as a
+                            // page-load failure.
+                            throw new ActivityException(BrowserError.Error_WaitExceptionOccured, ActivityResources.ErrorBrowserPageLoadFailed);
+                        }
+
+                        if (!successful)
+                            throw new ActivityException(BrowserError.OperationTimedOut, ActivityResources.ErrorBrowserWaitFailed);
+                    }
+
+                    Progress = 90;
+
+                    // Window details are read only for Selenium browsers, after any wait.
+                    IntPtr winHandle = adapter.WindowHandle;
+                    string winClass = Windows.GetWindowClassW(adapter.WindowHandle);
+                    string winText = Windows.GetWindowTextW(adapter.WindowHandle);
+
+                    // Each output is written only if its Populate option gave a target name.
+                    if (idVar != null) UpdateVariable(idVar, winHandle);
+                    if (classVar != null) UpdateVariable(classVar, winClass);
+                    if (titleVar != null) UpdateVariable(titleVar, winText);
+
+                    if (ds != null)
+                    {
+                        // One row whose column order matches CreateRow: handle, class, title.
+                        DataSet parameters = new DataSet("WindowHandle", "WindowClass", "WindowTitle");
+                        parameters.Rows.Add(parameters.CreateRow(winHandle, winClass, winText));
+                        CreateDataset(ds, parameters);
+                    }
+
                     // Registered last, so an earlier failure never leaves a half-configured
                     // session behind.
                     AddSession(binder.SessionName, adapter, false);
                 }
                 catch
                 {
-                    // AddSession failed or was overriden by another AddSession call entirely
-                    adapter.Dispose();
-                    // The adapter has already been disposed, and the field still refers to it.
+                    // Navigation, the wait, an output or AddSession failed, or the task was aborted:
+                    // no session owns the adapter, so it is disposed and the field cleared.
+                    CloseAdapter();
                     throw;
                 }
             }

@@ -78,7 +78,7 @@ public class SelectListItemRuntime : ActivityRuntime
 		{
 			// The match index is one-based, so a value equal to the number of matches is still
 			// accepted.
-			if (matchIndex > foundElements.Length)
+			if (matchIndex > foundElements.Length || matchIndex < 0)
 				throw new ActivityException(BrowserError.NotEnoughMatch,
 					R.ErrorBrowserNotEnoughMatches_f, matchIndex, foundElements.Length);
 
@@ -208,11 +208,13 @@ public class SelectListItemRuntime : ActivityRuntime
 				}
 
 				var timer = Stopwatch.StartNew();
-				// Sleeping in 100 ms slices with message pumping keeps the thread responsive; the
-				// wait may overrun the delay by up to one slice.
+				// Sleeping in 100 ms slices with message pumping keeps the thread responsive and an
+				// abort noticed; the wait may overrun the delay by up to one slice.
 				while (timer.Elapsed < span)
 				{
 					PumpMessages();
+					if (IsTaskAborting)
+						throw new AmAbortException();
 					Thread.Sleep(100);
 				}
 			}

@@ -65,7 +65,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
             // being decremented. For example, index 3 with 5 matches picks elements[2].
             if (binder.UseSpecificMatch)
             {
-                if (matchNumber > elements.Length)
+                if (matchNumber > elements.Length || matchNumber < 0)
                 {
                     throw new ActivityException(BrowserError.NotEnoughMatches_f, R.ErrorBrowserNotEnoughMatches_f, matchNumber, elements.Length);
                 }
@@ -163,9 +163,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                             return session.IsReady;
                         });
                     }
-                    catch (Exception)
+                    catch (Exception e) when (e is not AmAbortException)
                     {
-                        // Any failure while polling, including an abort raised inside the loop, is
+                        // Any failure while polling, other than an abort raised inside the loop, is
                         // reported as a page load failure.
                         throw new ActivityException(BrowserError.PageLoadFailed, R.ErrorBrowserPageLoadFailed);
                     }

@@ -135,8 +135,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
             // We can reuse the using from Find, but it complains of accessing a disposed window
             using (rootNode)
             {
-                // A node that is neither a list view nor a grid-that-is-not-a-table leaves
-                // LoopParameter unset, and the later casts of it would fail.
+                // A node that is neither a list view nor a grid-that-is-not-a-table is refused.
                 if (rootNode is IListView)
                 {
                     var table = rootNode as IListView;
@@ -239,6 +238,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
                     args.LoopParameter = new StateData() { Index = -1, ItemsRows = gridItems, ColumnHeaders = colHeaders };
                 }
+                else
+                    throw new ActivityException(ActiveAccessibilityError.ElementNotFound, R.ErrorObjectNotValid);
             }
         }
 

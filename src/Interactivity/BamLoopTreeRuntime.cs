@@ -109,6 +109,10 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     // Recurse
                     if (neededLevel == null || neededLevel > (item as ITreeItem).IndentLevel)
                         FlattenItems(item as ITreeItem, flatList, include, exclude, neededLevel);
+
+                    // A rejected item is released once walked, unless the selection goes back to it.
+                    if (!shouldAddItem && !(node is ITreeView && item == activeItem))
+                        item.Dispose();
                 }
             }
 

@@ -27,30 +27,38 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
             bool validNodeFound = false;
             var nodes = this.GetMatchingObjects(binder);
-            foreach (var node in nodes)
+            try
             {
-                if (this.IsTaskAborting) throw new AmAbortException();
-
-                if (!(node is IPressable target))
-                    continue;
-
-                validNodeFound = true;
-                this.Log(R.PressingButton);
-
-                // For windows of this class, a real left click at the object's centre is sent
-                // instead of the accessibility press.
-                if (node.Window != null
-                    && node.Window.Class != null
-                    && node.Window.Class.Equals("SunAwtFrame", System.StringComparison.InvariantCultureIgnoreCase))
+                foreach (var node in nodes)
                 {
-                    BoundingRect bounds = node.BoundingRectangle;
-                    Legacy.SetCursorPos(bounds.CenterX, bounds.CenterY);
-                    Legacy.PerformActionOnMouse(true, false, false, ClickType.Left);
+                    if (this.IsTaskAborting) throw new AmAbortException();
+
+                    if (!(node is IPressable target))
+                        continue;
+
+                    validNodeFound = true;
+                    this.Log(R.PressingButton);
+
+                    // For windows of this class, a real left click at the object's centre is sent
+                    // instead of the accessibility press.
+                    if (node.Window != null
+                        && node.Window.Class != null
+                        && node.Window.Class.Equals("SunAwtFrame", System.StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        BoundingRect bounds = node.BoundingRectangle;
+                        Legacy.SetCursorPos(bounds.CenterX, bounds.CenterY);
+                        Legacy.PerformActionOnMouse(true, false, false, ClickType.Left);
+                    }
+                    else
+                    {
+                        target.Press();
+                    }
                 }
-                else
-                {
-                    target.Press();
-                }
+            }
+            finally
+            {
+                // The matched nodes are released, as the single-match steps do.
+                foreach (var node in nodes) node.Dispose();
             }
 
             if (!validNodeFound)

@@ -60,10 +60,10 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
                 ITreeItem lastMatch = null;
                 var flatTree = new List<ITreeItem>();
-                FlattenItems(tvObj, flatTree);
 
                 try
                 {
+                    FlattenItems(tvObj, flatTree);
                     foreach (var item in flatTree)
                     {
                         var dent = item.IndentLevel;

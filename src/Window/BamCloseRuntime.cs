@@ -80,7 +80,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
                             // process is killed and the close is reported as failed.
                             if (pid != 0)
                             {
-                                var process = Process.GetProcessById((int)pid);
+                                using var process = Process.GetProcessById((int)pid);
                                 // Killing the process ends every window it owns, not only the
                                 // matched one.
                                 process.Kill();

@@ -169,9 +169,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
             }
             catch (Exception ex)
             {
-                // Any exception ends the wait silently. It is logged only, and the caller
-                // continues with whatever matches were held.
+                // Any exception ends the wait. It is logged, and the step fails with it.
                 AmPluginComponent.WriteToWindowsLog(1000,ex.StackTrace);
+                throw;
             }
         }
 

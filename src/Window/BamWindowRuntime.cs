@@ -157,7 +157,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
             }
             catch
             {
-                // NOP
+                // A failed lookup fails the step instead of counting as no window found.
+                throw;
             }
 
             return new List<IntPtr>();
