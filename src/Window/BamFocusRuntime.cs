@@ -57,10 +57,10 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
 
                     // ObjectHandle and BoundingRectangle are read by reflection from the runtime
                     // node type, so a node type lacking either property throws here.
-                    var handle = child.GetType().GetProperty("ObjectHandle");
-                    var location = child.GetType().GetProperty("BoundingRectangle");
+                    var handleProperty = child.GetType().GetProperty("ObjectHandle");
+                    var locationProperty = child.GetType().GetProperty("BoundingRectangle");
 
-                    dataset.Rows.Add(dataset.CreateRow(index, handle.GetValue(child, null), location.GetValue(child, null)));
+                    dataset.Rows.Add(dataset.CreateRow(index, handleProperty.GetValue(child, null), locationProperty.GetValue(child, null)));
                     index++;
                 }
 

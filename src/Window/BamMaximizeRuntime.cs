@@ -49,7 +49,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
             // MDI children are maximized by sending a message to their parent MDI client instead
             // of calling ShowWindow on the child.
             if (IsMdiChild(hwnd))
-                Windows.SendMessage(Windows.GetParent(hwnd), (uint)WM.MDIMAXIMIZE, hwnd, IntPtr.Zero);
+                Windows.SendMessage(Windows.GetParent(hwnd), WM.MDIMAXIMIZE, hwnd, IntPtr.Zero);
             else
                 Windows.ShowWindow(hwnd, SW.SHOWMAXIMIZED);
         }

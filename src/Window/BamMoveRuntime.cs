@@ -118,8 +118,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
             }
             else
             {
-                IntPtr parent = GetMdiMainWindowFromChild(hwnd);
-                IntPtr mdiclient = GetMdiClientFromTopWindow(parent);
+                IntPtr mainWindow = GetMdiMainWindowFromChild(hwnd);
+                IntPtr mdiclient = GetMdiClientFromTopWindow(mainWindow);
                 pt = GetRelativeCoordinates(mdiclient, x, y);
             }
 

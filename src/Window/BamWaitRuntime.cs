@@ -90,7 +90,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
         {
             // Progress starts at 15 and rises 0.15 per poll, so it reaches 90 after about 500
             // polls, roughly 50 seconds.
-            double increment = Progress;
+            double exactProgress = Progress;
             Log(R.FindingMatchingWindows);
             try
             {
@@ -160,8 +160,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
 
                     if (Progress < 90)
                     {
-                        increment += .15;
-                        Progress = (int)increment;
+                        exactProgress += .15;
+                        Progress = (int)exactProgress;
                     }
 
                     Thread.Sleep(100);

@@ -32,18 +32,18 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
             Progress = 65;
             Log(R.CheckingWindowState);
 
-            List<IntPtr> activities = null;
+            List<IntPtr> windows = null;
             bool outcome = false;
             if (binder.WindowStateCondition == WindowStateCondition.DoesNotExist)
             {
                 outcome = results.Count < 1;
                 // An empty list still produces an empty dataset for the does-not-exist case.
-                activities = new List<IntPtr>();
+                windows = new List<IntPtr>();
             }
             else if (binder.WindowStateCondition == WindowStateCondition.Exists)
             {
                 outcome = results.Count > 0;
-                activities = results;
+                windows = results;
             }
             else
             {
@@ -56,25 +56,25 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
                     // When the window is focused, only the focused window is reported; otherwise
                     // all matches are reported.
                     if (outcome)
-                        activities = new List<IntPtr>(new[] { focused });
+                        windows = new List<IntPtr>(new[] { focused });
                     else
-                        activities = results;
+                        windows = results;
                 }
                 else if (binder.WindowStateCondition == WindowStateCondition.NotFocused)
                 {
                     outcome = !results.Any(w => w == focused);
-                    activities = results;
+                    windows = results;
                 }
             }
 
             Progress = 85;
-            // activities stays null only for a condition value not handled above; then no
+            // windows stays null only for a condition value not handled above; then no
             // variables or dataset are written.
-            if(activities != null && activities.Count > 0)
-                BamWindowRuntime.UpdateVariables(this, binder, activities[0]);
+            if(windows != null && windows.Count > 0)
+                BamWindowRuntime.UpdateVariables(this, binder, windows[0]);
 
-            if(activities != null)
-                BamWindowRuntime.CreateDataset(this, binder, activities);
+            if(windows != null)
+                BamWindowRuntime.CreateDataset(this, binder, windows);
 
 
             return outcome;

@@ -66,13 +66,12 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
                 if (exclude != null && exclude.IsMatch(title ?? string.Empty))
                     return true;
 
-                WindowInfo wi = new WindowInfo
+                windows.Add(new WindowInfo
                 {
                     Handle = hwnd,
                     Class = Windows.GetWindowClassW(hwnd),
                     Title = title,
-                };
-                windows.Add(wi);
+                });
 
                 return true;
             }, System.IntPtr.Zero);
@@ -116,18 +115,18 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Window
             LoopWindowsBinder binder = (LoopWindowsBinder)state.Binder;
 
             Progress += param.Increment;
-            var activity = param.Items[param.Index];
+            var window = param.Items[param.Index];
             if (binder.ResultVariable != null)
-                UpdateVariable(binder.ResultVariable, activity.Title);
+                UpdateVariable(binder.ResultVariable, window.Title);
 
             if(binder.IsWindowHandleVariableSet)
-                UpdateVariable(binder.WindowHandleVariable, activity.Handle);
+                UpdateVariable(binder.WindowHandleVariable, window.Handle);
 
             if (binder.PopulateDataset)
             {
                 // The dataset is rebuilt each pass and holds only the current window.
                 DataSet ds = new DataSet("Title", "Class", "Handle");
-                ds.AddRow(activity.Title, activity.Class, activity.Handle);
+                ds.AddRow(window.Title, window.Class, window.Handle);
                 CreateDataset(binder.ResultDataset, ds);
             }
         }
