@@ -32,12 +32,10 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 		/// 	The exception language Id correlates to an error that appears in the activity error console.
 		/// </exception>
 		protected override void ExecuteStep(ExecuteArgs args) {
-			// The binder is cast twice: once to AttachBinder for browser options and, below, to
-			// GenericBinder for the session name.
-			AttachBinder binder = (AttachBinder)((RuntimeEventArgs)args).Binder;
+			AttachBinder binder = (AttachBinder)args.Binder;
 
 			// Make sure the session hasn't already been defined
-			String sessName = ((GenericBinder)binder).SessionName;
+			String sessName = binder.SessionName;
 			// Checked before any window search, so a name already in use fails fast without
 			// creating an adapter.
 			if(this.ContainsSession(sessName)) {
@@ -74,7 +72,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 			// Tests run cheapest first: visibility, title, class, handle. An adapter is only
 			// created for the address test, which needs it.
 			Windows.EnumWindows(
-				delegate(IntPtr hwnd, Int32 lP) {
+				delegate(IntPtr hwnd, Int32 lParam) {
 					if(!Windows.IsWindowVisible(hwnd)) return true;
 					String wTitle = Windows.GetWindowTextW(hwnd) ?? String.Empty;
 					if(matchWinTitle != null && !matchWinTitle.IsMatch(wTitle)) return true;

@@ -26,7 +26,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 		/// 	The exception language Id correlates to an error that appears in the activity error console.
 		/// </exception>
 		protected override void ExecuteStep(ExecuteArgs args) {
-			CloseBinder binder = (CloseBinder)((RuntimeEventArgs)args).Binder;
+			CloseBinder binder = (CloseBinder)args.Binder;
 
 			this.Log(R.ActivityRunningBrowserClose);
 			this.Progress = 50;

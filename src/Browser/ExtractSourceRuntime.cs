@@ -26,7 +26,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 		/// 	The exception language Id correlates to an error that appears in the activity error console.
 		/// </exception>
 		protected override void ExecuteStep(ExecuteArgs args) {
-			ExtractSourceBinder binder = (ExtractSourceBinder)((RuntimeEventArgs)args).Binder;
+			ExtractSourceBinder binder = (ExtractSourceBinder)args.Binder;
 
 			String sessName = binder.SessionName;
 			// The source is stored whole in one variable, so large pages give large values.

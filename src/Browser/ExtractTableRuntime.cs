@@ -31,7 +31,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 		/// 	The exception language Id correlates to an error that appears in the activity error console.
 		/// </exception>
 		protected override void ExecuteStep(ExecuteArgs args) {
-			ExtractTableBinder binder = (ExtractTableBinder)((RuntimeEventArgs)args).Binder;
+			ExtractTableBinder binder = (ExtractTableBinder)args.Binder;
 
 			// -1 means no specific match; a specific match index is 1-based, so 3 picks
 			// elements[2].
@@ -121,7 +121,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 					if(this.IsTaskAborting) throw new AmAbortException();
 					if(row.Cells.Count > maxCols) maxCols = row.Cells.Count;
 				}
-				Int32 i = 0;
+				Int32 firstDataRow = 0;
 
 				var headerRow = table.Rows[0];
 				for(Int32 j = 0; j < maxCols; j++) {
@@ -134,16 +134,15 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 					ds.Columns.Add(name);
 				}
 				// With a header row, data copying starts at the second row.
-				if(firstIsHeader) i = 1;
+				if(firstIsHeader) firstDataRow = 1;
 
 				Int32 rowCount = table.Rows.Count;
-				for(Int32 i2 = i; i2 < rowCount; i2++) {
-					var row = table.Rows[i2];
+				for(Int32 rowIndex = firstDataRow; rowIndex < rowCount; rowIndex++) {
+					var row = table.Rows[rowIndex];
 					// Null rows are skipped, so the dataset can have fewer rows than the table.
 					if(row == null) continue;
 					var dsRow = ds.CreateRow();
-					var colCount = maxCols;
-					for(Int32 j = 0; j < colCount; j++) {
+					for(Int32 j = 0; j < maxCols; j++) {
 						if(this.IsTaskAborting) throw new AmAbortException();
 						// Each cell is written through Muffle, so one failing cell does not stop
 						// the rest of the row.

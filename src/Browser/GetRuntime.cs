@@ -46,7 +46,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 		/// </exception>
 		[SuppressMessage("Microsoft.Performance", "CA1804:RemoveUnusedLocals", MessageId = "elMatch")]
 		protected override void ExecuteStep(ExecuteArgs args) {
-			GetBinder binder = (GetBinder)((RuntimeEventArgs)args).Binder;
+			GetBinder binder = (GetBinder)args.Binder;
 
 			String sessName = binder.SessionName;
 			// -1 means no specific match; a specific index is 1-based.

@@ -26,7 +26,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 		/// 	The exception language Id correlates to an error that appears in the activity error console.
 		/// </exception>
 		protected override void ExecuteStep(ExecuteArgs args) {
-			GetUrlBinder binder = (GetUrlBinder)((RuntimeEventArgs)args).Binder;
+			GetUrlBinder binder = (GetUrlBinder)args.Binder;
 			String sessName = binder.SessionName;
 			// The result variable name is read before lookup so it can appear in the log even if
 			// the session lookup fails.

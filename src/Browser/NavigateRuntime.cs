@@ -25,7 +25,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 		/// 	The exception language Id correlates to an error that appears in the activity error console.
 		/// </exception>
 		protected override void ExecuteStep(ExecuteArgs args) {
-			NavigateBinder binder = (NavigateBinder)((RuntimeEventArgs)args).Binder;
+			NavigateBinder binder = (NavigateBinder)args.Binder;
 
 			String sessName = binder.SessionName;
 			String url = binder.RUrl;

@@ -33,7 +33,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 		/// 	The exception language Id correlates to an error that appears in the activity error console.
 		/// </exception>
 		protected override void ExecuteStep(ExecuteArgs args) {
-			OpenBinder binder = (OpenBinder)((RuntimeEventArgs)args).Binder;
+			OpenBinder binder = (OpenBinder)args.Binder;
 			String outputDs = null;
 			String outputClassVar = null;
 			String outputTitleVar = null;
@@ -132,7 +132,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser {
 						}
 
 						// Register browser for the session's use
-						this.AddSession(((GenericBinder)binder).SessionName, adapter, false);
+						this.AddSession(binder.SessionName, adapter, false);
 					}
 					catch {
 						// The adapter is disposed if navigation, the wait, an output or registration

@@ -23,8 +23,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser
 			var browser = (BrowserAdapter) GetSession(session);
 			// Polls IsReady every 500 ms. A false result means the repeater's timeout ran out
 			// before the page was ready.
-			var delay = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
-			bool success = delay.DoWhile(() =>
+			var repeater = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
+			bool success = repeater.DoWhile(() =>
 			{
 				if (IsTaskAborting) throw new AmAbortException();
 				if (Progress < 90) Progress += 5;
@@ -40,9 +40,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Browser
 				Log(R.ActivityRunningBrowserStateCustomWait_f, customDelay);
 				// The same repeater is reused, so its delay and timeout are changed here, after
 				// the ready wait has finished.
-				delay.Delay = TimeSpan.FromSeconds(1);
-				delay.Timeout = TimeSpan.FromSeconds(customDelay);
-				delay.DoWhile(() =>
+				repeater.Delay = TimeSpan.FromSeconds(1);
+				repeater.Timeout = TimeSpan.FromSeconds(customDelay);
+				repeater.DoWhile(() =>
 				{
 					if (IsTaskAborting) throw new AmAbortException();
 					if (Progress < 90) Progress += 5;
