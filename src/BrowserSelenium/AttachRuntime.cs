@@ -73,12 +73,12 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
             {
                 // Takes only processes with a main window, and when matching by handle only the
                 // one whose handle equals winHandle.
-                var b = Process
+                var windowHandles = Process
                     .GetProcessesByName(BrowserAdapter.BrowserProcessNames[binder.BrowserType])
                     .Where(p => p.MainWindowHandle.ToInt32() != 0 && (!binder.MatchByWindowHandle || p.MainWindowHandle.ToInt32() == winHandle))
-                    .Select(x => (IntPtr)x.MainWindowHandle).ToList();
+                    .Select(x => x.MainWindowHandle).ToList();
 
-                foreach (var curWinPtr in b)
+                foreach (var curWinPtr in windowHandles)
                 {
                     if (!Windows.IsWindowVisible(curWinPtr))
                         continue;

@@ -16,18 +16,18 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
 			var binder = (BackBinder) args.Binder;
 			Log(R.ActivityRunningBrowserBack);
 			Progress = 20;
-			string session = binder.SessionName;
+			string sessionName = binder.SessionName;
 
-			var browser = (BrowserAdapter) GetSession(session);
-			if (!browser.IsValid) throw new ActivityException(BrowserError.IsNotValid, R.ErrorBrowserClosed_f, session);
+			var browser = (BrowserAdapter) GetSession(sessionName);
+			if (!browser.IsValid) throw new ActivityException(BrowserError.IsNotValid, R.ErrorBrowserClosed_f, sessionName);
 
 			Progress = 50;
 			browser.Back();
 			Progress = 70;
 
-			var delay = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
+			var repeater = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
 			// Polls IsReady every 500 ms after Back. Progress stops rising at 80 while it waits.
-			bool success = delay.DoWhile(() =>
+			bool success = repeater.DoWhile(() =>
 			{
 				if (IsTaskAborting) throw new AmAbortException();
 				if (Progress < 80) Progress += 5;

@@ -18,7 +18,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
 			var binder = (CheckBinder) args.Binder;
 			int specificIndex = -1;
 			if (binder.UseSpecificMatch) specificIndex = binder.RMatchIndex;
-			string session = binder.SessionName;
+			string sessionName = binder.SessionName;
 			string tag = null;
 			if (binder.IsFindByTagEnabled) tag = binder.Tag;
 			string id = null;
@@ -41,10 +41,10 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
 				throw new ActivityException(BrowserError.FindCriteriaNotSet, R.ErrorBrowserNoCriteria);
 			}
 
-			var browser = (BrowserAdapter) GetSession(session);
+			var browser = (BrowserAdapter) GetSession(sessionName);
 			// The IE adapter is refused before anything else is done.
 			if (browser is IeAdapter) throw new ActivityException(BrowserError.IENotSupported, R.ErrorIENotSupported);
-			if (!browser.IsValid) throw new ActivityException(BrowserError.IsNotValid, R.ErrorBrowserClosed_f, session);
+			if (!browser.IsValid) throw new ActivityException(BrowserError.IsNotValid, R.ErrorBrowserClosed_f, sessionName);
 
 			// A format resource is logged here with no arguments.
 			Log(R.ActivityRunningBrowserCheck_f);
@@ -98,8 +98,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
 					// This tests the configured mode, not the case label, so plain Toggle never
 					// evaluates the expression.
 					if (binder.CheckActionMode == CheckAction.CheckIf || binder.CheckActionMode == CheckAction.UncheckIf) {
-						bool eval = EvaluateIfExpression(binder.Expression);
-						if (!eval) break;
+						if (!EvaluateIfExpression(binder.Expression)) break;
 					}
 					input.Click();
 					break;

@@ -17,7 +17,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            CloseBinder binder = (CloseBinder)((RuntimeEventArgs)args).Binder;
+            CloseBinder binder = (CloseBinder)args.Binder;
             Log(R.ActivityRunningBrowserClose);
             Progress = 50;
 

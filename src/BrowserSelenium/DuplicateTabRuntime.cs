@@ -16,21 +16,21 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
 			var binder = (DuplicateTabBinder) args.Binder;
 			Log(R.ActivityRunningBrowserDuplicateTab);
 			Progress = 20;
-			string session = binder.SessionName;
+			string sessionName = binder.SessionName;
 
-			var browser = (BrowserAdapter) GetSession(session);
-			if (!browser.IsValid) throw new ActivityException(BrowserError.IsNotValid, R.ErrorBrowserClosed_f, session);
+			var browser = (BrowserAdapter) GetSession(sessionName);
+			if (!browser.IsValid) throw new ActivityException(BrowserError.IsNotValid, R.ErrorBrowserClosed_f, sessionName);
 
 			Progress = 50;
 			// The ready wait below asks the same adapter for IsReady right after DuplicateTab.
 			browser.DuplicateTab();
 
-			var delay = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
+			var repeater = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
 			bool success = false;
 
 			try
 			{
-				success = delay.DoWhile(() =>
+				success = repeater.DoWhile(() =>
 				{
 					// Messages are pumped on every poll so the UI keeps working while the new tab
 					// loads.

@@ -17,7 +17,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            ExtractSourceBinder binder = (ExtractSourceBinder)((RuntimeEventArgs)args).Binder;
+            ExtractSourceBinder binder = (ExtractSourceBinder)args.Binder;
             string sessionName = binder.SessionName;
             string resultVariableName = binder.RResultVariable;
             Log(R.ActivityRunningBrowserExtractSource_f, resultVariableName);

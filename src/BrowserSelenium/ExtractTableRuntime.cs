@@ -21,7 +21,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            ExtractTableBinder binder = (ExtractTableBinder)((RuntimeEventArgs)args).Binder;
+            ExtractTableBinder binder = (ExtractTableBinder)args.Binder;
 
             int matchNumber = -1;
             if (binder.UseSpecificMatch)
@@ -131,8 +131,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                     string name = "Column" + (column + 1).ToString();
                     // With a header row, a cell's text replaces the generated name only when the
                     // cell exists and its text is not null.
-                    if (firstIsHeader && column < headerRow.Cells.Count && ((IHtmlElement)headerRow.Cells[column]).TextContent != null)
-                        name = ((IHtmlElement)headerRow.Cells[column]).TextContent;
+                    if (firstIsHeader && column < headerRow.Cells.Count && headerRow.Cells[column].TextContent != null)
+                        name = headerRow.Cells[column].TextContent;
                     dataSet.Columns.Add(name);
                 }
                 if (firstIsHeader)
@@ -153,7 +153,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                             int idx = cellIndex;
                             // A failure reading one cell is muffled, so that cell is left unset
                             // and the row is still added.
-                            Muffle(() => { dsRow.Cells[idx] = idx < tableRow.Cells.Count && ((IHtmlElement)tableRow.Cells[idx]).TextContent != null ? ((IHtmlElement)tableRow.Cells[idx]).TextContent : string.Empty; });
+                            Muffle(() => { dsRow.Cells[idx] = idx < tableRow.Cells.Count && tableRow.Cells[idx].TextContent != null ? tableRow.Cells[idx].TextContent : string.Empty; });
                         }
                         dataSet.Rows.Add(dsRow);
                     }

@@ -39,7 +39,7 @@ public class ForwardRuntime : ActivityRuntime
 
 		// Polls readiness with a 500 ms limit; each poll adds 5 to progress, capped at 80.
 		var tcr = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
-		var rc = tcr.DoWhile(() =>
+		var successful = tcr.DoWhile(() =>
 		{
 			if (IsTaskAborting)
 			{
@@ -55,7 +55,7 @@ public class ForwardRuntime : ActivityRuntime
 		});
 
 		// A false result means the page never became ready within the limit.
-		if (!rc)
+		if (!successful)
 		{
 			throw new ActivityException(BrowserError.OperationTimeout, R.ErrorBrowserWaitFailed);
 		}

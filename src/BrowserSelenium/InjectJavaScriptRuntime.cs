@@ -89,22 +89,21 @@ public class InjectJavaScriptRuntime : ActivityRuntime
 			var result = ((SeleniumAdapter) adapter).InjectJavaScript(activityBinder.Script);
 			if (result != null && !string.IsNullOrWhiteSpace(activityBinder.ResultDataset))
 			{
-				var datasetName = activityBinder.ResultDataset;
 				DataSet ds = null;
 				// A dictionary result becomes one row whose columns are its keys, e.g. {a:1, b:2}
 				// gives columns a, b and row 1, 2.
 				if (result is IDictionary)
 				{
 					var d = result as Dictionary<string, object>;
-					var colNames = d.Keys.Select(k => k).ToArray();
-					var colValues = d.Values.Select(k => k).ToArray();
+					var colNames = d.Keys.ToArray();
+					var colValues = d.Values.ToArray();
 					ds = new DataSet(colNames);
 					Muffle(() => ds.Rows.Add(ds.CreateRow(colValues)));
 				}
-				else if (result is Exception)
+				else if (result is Exception exception)
 				{
 					ds = new DataSet(new[] {"Error"});
-					Muffle(() => ds.Rows.Add(ds.CreateRow((result as Exception).Message)));
+					Muffle(() => ds.Rows.Add(ds.CreateRow(exception.Message)));
 				}
 				else
 				{

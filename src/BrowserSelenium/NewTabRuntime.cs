@@ -44,11 +44,11 @@ public class NewTabRuntime : ActivityRuntime
 			{
 				Log(R.BrowserWaiting);
 				var tcr = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
-				var rc = false;
+				var successful = false;
 
 				try
 				{
-					rc = tcr.DoWhile(() =>
+					successful = tcr.DoWhile(() =>
 					{
 						// Messages are pumped while polling so the calling thread stays responsive
 						// during the wait.
@@ -73,7 +73,7 @@ public class NewTabRuntime : ActivityRuntime
 				}
 
 				// A false result means the page never became ready within the 500 ms limit.
-				if (!rc)
+				if (!successful)
 				{
 					throw new ActivityException(BrowserError.OperationTimeout, R.ErrorBrowserWaitFailed);
 				}

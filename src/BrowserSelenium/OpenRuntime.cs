@@ -38,7 +38,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
         {
             OpenBinder binder = (OpenBinder)args.Binder;
             
-            string ds = null;
+            string datasetName = null;
             string classVar = null;
             string titleVar = null;
             string idVar = null;
@@ -52,7 +52,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
             if (SeleniumAdapter.SupportsAutomationSelenium(binder.BrowserType))
             {
                 if (binder.PopulateDataset)
-                    ds = binder.Dataset;
+                    datasetName = binder.Dataset;
 
                 if (binder.PopulateWindowClass)
                     classVar = binder.WindowClass;
@@ -139,8 +139,6 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                 }
                 catch (Exception)
                 {
-                    string browserPath = BrowserAdapter.GetBrowserPath(binder.BrowserType);
-
                     throw new ActivityException(BrowserError.Error_AutoObjectCreation, ActivityResources.ErrorBrowserAutoObjectCreateFailed);
                 }
 
@@ -198,12 +196,12 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                     if (classVar != null) UpdateVariable(classVar, winClass);
                     if (titleVar != null) UpdateVariable(titleVar, winText);
 
-                    if (ds != null)
+                    if (datasetName != null)
                     {
                         // One row whose column order matches CreateRow: handle, class, title.
                         DataSet parameters = new DataSet("WindowHandle", "WindowClass", "WindowTitle");
                         parameters.Rows.Add(parameters.CreateRow(winHandle, winClass, winText));
-                        CreateDataset(ds, parameters);
+                        CreateDataset(datasetName, parameters);
                     }
 
                     // Registered last, so an earlier failure never leaves a half-configured

@@ -40,7 +40,7 @@ public class RefreshRuntime : ActivityRuntime
 		// Polls readiness with a 500 ms limit; each poll adds 5 to progress, capped at 80, so the
 		// bar never passes the final 90.
 		var tcr = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500));
-		var rc = tcr.DoWhile(() =>
+		var successful = tcr.DoWhile(() =>
 		{
 			if (IsTaskAborting)
 			{
@@ -57,7 +57,7 @@ public class RefreshRuntime : ActivityRuntime
 		});
 
 		// A false result means the page never became ready within the limit.
-		if (!rc)
+		if (!successful)
 		{
 			throw new ActivityException(BrowserError.OperationTimeout, R.ErrorBrowserWaitFailed);
 		}

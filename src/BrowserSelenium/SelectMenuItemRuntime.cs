@@ -22,7 +22,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            SelectMenuItemBinder binder = ((RuntimeEventArgs)args).Binder as SelectMenuItemBinder;
+            SelectMenuItemBinder binder = args.Binder as SelectMenuItemBinder;
             string action = binder.ActionParam;
             // -1 means no specific match was requested; it stays -1 unless UseSpecificMatch is
             // set.
@@ -93,26 +93,24 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
             // the owner.
             ThreadExecution.Execute(() =>
             {
-                IHtmlElement htmlElement = null;
+                IHtmlElement menuItem = null;
                 List<IHtmlElement> menuItems = GetMenuItems(element);
                 switch (binder.SelectionMode)
                 {
                     case MenuItemSelectionMode.FirstByText:
                         // Text matching is a case-insensitive substring test, so "ap" matches
                         // "Apple" and "Grape".
-                        htmlElement = menuItems.FirstOrDefault(a => a.Text.IndexOf(action, StringComparison.InvariantCultureIgnoreCase) >= 0);
-                        if (htmlElement == null)
+                        menuItem = menuItems.FirstOrDefault(a => a.Text.IndexOf(action, StringComparison.InvariantCultureIgnoreCase) >= 0);
+                        if (menuItem == null)
                         {
-                            string s = string.Format(R.ErrorBrowserNoMatchingItem_f, action);
-                            throw new ActivityException(BrowserError.NoMatches, s);
+                            throw new ActivityException(BrowserError.NoMatches, string.Format(R.ErrorBrowserNoMatchingItem_f, action));
                         }
                         break;
                     case MenuItemSelectionMode.LastByText:
-                        htmlElement = menuItems.LastOrDefault(o => o.Text.IndexOf(action, StringComparison.InvariantCultureIgnoreCase) >= 0);
-                        if (htmlElement == null)
+                        menuItem = menuItems.LastOrDefault(o => o.Text.IndexOf(action, StringComparison.InvariantCultureIgnoreCase) >= 0);
+                        if (menuItem == null)
                         {
-                            string s = string.Format(R.ErrorBrowserNoMatchingItems_f, action);
-                            throw new ActivityException(BrowserError.NoMatches, s);
+                            throw new ActivityException(BrowserError.NoMatches, string.Format(R.ErrorBrowserNoMatchingItems_f, action));
                         }
                         break;
                     case MenuItemSelectionMode.OccurenceByIndex:
@@ -120,13 +118,13 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                         // not-an-index error rather than the range error.
                         if (action.All(Char.IsDigit))
                         {
-                            int result;
+                            int index;
                             // The position is 1-based: "1" selects menuItems[0], and "0" or a
                             // value past the item count is out of range.
-                            if (int.TryParse(action, out result) && result > 0 && result <= menuItems.Count)
+                            if (int.TryParse(action, out index) && index > 0 && index <= menuItems.Count)
                             {
-                                if (result <= menuItems.Count)
-                                    htmlElement = menuItems[result - 1];
+                                if (index <= menuItems.Count)
+                                    menuItem = menuItems[index - 1];
                             }
                             else
                             {
@@ -140,20 +138,20 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                         break;
                 }
                 // This is also reached when SelectionMode matches none of the cases above.
-                if (htmlElement == null)
+                if (menuItem == null)
                 {
                     throw new ActivityException(BrowserError.ElementNotFound, R.ErrorBrowserElementNotFound);
                 }
-                htmlElement.Click();
+                menuItem.Click();
                 // After the click, session readiness is polled for up to 500 ms; progress creeps
                 // up by 5 per poll but is capped so it stays below 85.
                 TimeConstrainedRepeater timeConstrainedRepeater = new TimeConstrainedRepeater(TimeSpan.FromMilliseconds(500.0));
-                bool flag = session.IsReady;
-                if (!flag)
+                bool isReady = session.IsReady;
+                if (!isReady)
                 {
                     try
                     {
-                        flag = timeConstrainedRepeater.DoWhile<bool>(() =>
+                        isReady = timeConstrainedRepeater.DoWhile<bool>(() =>
                         {
                             PumpMessages();
                             if (IsTaskAborting)
@@ -169,7 +167,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                         // reported as a page load failure.
                         throw new ActivityException(BrowserError.PageLoadFailed, R.ErrorBrowserPageLoadFailed);
                     }
-                    if (!flag)
+                    if (!isReady)
                     {
                         throw new ActivityException(BrowserError.WaitFailed, R.ErrorBrowserWaitFailed);
                     }
@@ -217,7 +215,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
         /// </summary>
         private List<IHtmlElement> GetMenuItems(IHtmlElement element)
         {
-            List<IHtmlElement> htmlElementList = new List<IHtmlElement>();
+            List<IHtmlElement> menuItems = new List<IHtmlElement>();
             switch (element.ElementType)
             {
                 case HtmlElementType.None:
@@ -226,13 +224,13 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
                 case HtmlElementType.Select:
                 case HtmlElementType.UL:
                     foreach (IHtmlElement childElement in element.ChildElements)
-                        htmlElementList.AddRange(GetMenuItems(childElement));
+                        menuItems.AddRange(GetMenuItems(childElement));
                     break;
                 case HtmlElementType.Li:
-                    htmlElementList.Add(element);
+                    menuItems.Add(element);
                     break;
             }
-            return htmlElementList;
+            return menuItems;
         }
     }
 }

@@ -17,7 +17,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.BrowserSelenium
     {
         protected override void ExecuteStep(ExecuteArgs args)
         {
-            SwitchTabBinder binder = (SwitchTabBinder)((RuntimeEventArgs)args).Binder;
+            SwitchTabBinder binder = (SwitchTabBinder)args.Binder;
             Log(R.ActivityRunningBrowserSwitchTab);
             Progress = 20;
 
