@@ -24,12 +24,12 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
             // stop request made meanwhile is honoured before anything is changed.
             var binder = (BamCheckBinder)args.Binder;
 
-            using (var obj = GetMatchingObject(binder))
+            using (var node = GetMatchingObject(binder))
             {
                 if (IsTaskAborting) throw new AmAbortException();
 
-                var cbObj = obj as ICheckable;
-                if (cbObj == null) throw new ActivityException((int) ActiveAccessibilityError.ObjectNotValid, R.ErrorObjectNotValid);
+                var checkable = node as ICheckable;
+                if (checkable == null) throw new ActivityException((int) ActiveAccessibilityError.ObjectNotValid, R.ErrorObjectNotValid);
 
                 Log(R.PerformingAction);
                 // Any failure inside this block, including one from reading the current state, is
@@ -38,14 +38,14 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                 {
                     //The following check tests if the element is already in the desired state (checked) for each
                     //of the possible actions. If it is, then nothing is done so we don't accidentally toggle.
-                    if (!((binder.CheckType != CheckAction.Check || cbObj.IsChecked)
-                        && (binder.CheckType != CheckAction.Uncheck || !cbObj.IsChecked)
-                        && (binder.CheckType != CheckAction.IfTrue || cbObj.IsChecked)
-                        && (binder.CheckType != CheckAction.IfFalse || !cbObj.IsChecked))
+                    if (!((binder.CheckType != CheckAction.Check || checkable.IsChecked)
+                        && (binder.CheckType != CheckAction.Uncheck || !checkable.IsChecked)
+                        && (binder.CheckType != CheckAction.IfTrue || checkable.IsChecked)
+                        && (binder.CheckType != CheckAction.IfFalse || !checkable.IsChecked))
                         || binder.CheckType == CheckAction.Toggle)
                     {
                         //the state has to change, so just invert the checkedness here
-                        var check = !cbObj.IsChecked;
+                        var check = !checkable.IsChecked;
 
                         // For IfTrue and IfFalse the expression is only parsed as a literal
                         // boolean. Text that fails to parse, or is null, leaves value false, and
@@ -64,14 +64,14 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
                         // List items are checked through selection, not IsChecked. AddToSelection
                         // is set first so that a multi-select list keeps its other selected items.
-                        if (cbObj is IListItem)
+                        if (checkable is IListItem)
                         {
-                            if (((IListItem)cbObj).ListView != null && ((IListItem)cbObj).ListView.CanMultipleSelect)
-                                ((IListItem)cbObj).AddToSelection = check;
-                            ((IListItem)cbObj).IsSelected = check;
+                            if (((IListItem)checkable).ListView != null && ((IListItem)checkable).ListView.CanMultipleSelect)
+                                ((IListItem)checkable).AddToSelection = check;
+                            ((IListItem)checkable).IsSelected = check;
                         }
                         else
-                            cbObj.IsChecked = check;
+                            checkable.IsChecked = check;
                     }
                 }
                 catch

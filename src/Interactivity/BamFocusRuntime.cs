@@ -29,12 +29,11 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                 // An abort raised during the search is checked before focus changes.
                 if (this.IsTaskAborting) throw new AmAbortException();
 
-                var target = node as INode;
-                if (target == null)
+                if (node == null)
                     throw new ActivityException(ActiveAccessibilityError.INVALID_OBJECT, R.ErrorObjectNotValid);
 
                 this.Log(R.FocusingItem);
-                target.Focus();
+                node.Focus();
             }
         }
 

@@ -33,12 +33,12 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                 if(binder.PopulateItemIndexVariable)
                     ValidateVariable(binder.IndexVariable);
             }
-            using (var obj = GetMatchingObject(binder))
+            using (var node = GetMatchingObject(binder))
             {
                 if (IsTaskAborting) throw new AmAbortException();
 
-                var lvObj = obj as IListView;
-                if (lvObj != null)
+                var listView = node as IListView;
+                if (listView != null)
                 {
                     // Indexes are 1-based because they are incremented before use. The third item
                     // has index 3.
@@ -48,7 +48,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     var items = new Dictionary<int, IListItem>();
                     // The items are copied into a list so they can all be disposed in the finally
                     // block, even if the loop breaks early or an error is thrown.
-                    var containerItems = lvObj.Items.Select(sel => (IListItem) sel).ToList();
+                    var containerItems = listView.Items.Select(sel => (IListItem) sel).ToList();
                     try
                     {
                         foreach (var item in containerItems)
@@ -87,8 +87,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                         {
                             // Texts and indexes are joined with commas in ascending index order.
                             // Selected items 2 and 5 give "2,5".
-                            var resultVarVals = items.Select(kvp => kvp.Value.Text);
-                            UpdateVariable(binder.ResultVariable, string.Join(",", resultVarVals));
+                            UpdateVariable(binder.ResultVariable, string.Join(",", items.Select(kvp => kvp.Value.Text)));
 
                             if (binder.PopulateItemIndexVariable)
                             {
@@ -103,10 +102,10 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                             // that map to the same name are not made unique.
                             var regex = new System.Text.RegularExpressions.Regex("[^A-Za-z0-9_]");
                             var ds = new Types.DataSet();
-                            int i = 0;
-                            foreach (var header in lvObj.ColumnHeaders)
+                            int headerCount = 0;
+                            foreach (var header in listView.ColumnHeaders)
                             {
-                                i++;
+                                headerCount++;
                                 string col = regex.Replace(header, "_");
                                 if (col.Length < 1 || System.Text.RegularExpressions.Regex.IsMatch(col, "^[0-9]"))
                                     col = "_" + col;
@@ -122,9 +121,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                                 int j = 0;
                                 foreach (var rowVal in kvp.Value.Columns)
                                 {
-                                    // i is the number of header columns. Extra cell values are
+                                    // headerCount is the number of header columns. Extra cell values are
                                     // dropped so they cannot overwrite the Index column.
-                                    if (j >= i) break;
+                                    if (j >= headerCount) break;
                                     row.Cells[j++] = rowVal;
                                 }
                                 row.Cells[ds.Columns.Count - 1] = kvp.Key;
@@ -138,13 +137,13 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                             item.Dispose();
                     }
                 }
-                else if (obj is IGrid && !(obj is ITable))
+                else if (node is IGrid && !(node is ITable))
                 {
-                    var gridObj = obj as IGrid;
+                    var grid = node as IGrid;
                     var lastMatch = -1;
-                    var items = new List<int>();
+                    var selectedRows = new List<int>();
 
-                    var containerItems = gridObj.Items.Select(sel => (IGridRow)sel).ToList();
+                    var containerItems = grid.Items.Select(sel => (IGridRow)sel).ToList();
                     try
                     {
                         // Grid indexes are 0-based, unlike list indexes. OneRow reports them as
@@ -153,7 +152,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                         {
                             if (!containerItems[i].IsSelected) continue;
                             if (binder.QueryMode == ListItemQueryMode.All && containerItems[i].IsSelected)
-                                items.Add(i);
+                                selectedRows.Add(i);
 
                             else if (binder.QueryMode == ListItemQueryMode.First)
                             {
@@ -171,49 +170,47 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                         // lastMatch stays -1 when nothing matched. For the All mode it is never
                         // set.
                         if (lastMatch >= 0)
-                            items.Add(lastMatch);
+                            selectedRows.Add(lastMatch);
 
-                        if (items.Count < 1)
+                        if (selectedRows.Count < 1)
                             throw new ActivityException((int)ActiveAccessibilityError.ObjectIsNotSelected, R.ErrorNoneSelected);
 
                         if (binder.Columns == ListItemQueryColumns.OneRow)
                         {
                             var names = new List<string>();
-                            foreach (var row in items)
+                            foreach (var row in selectedRows)
                             {
                                 // In OneRow mode only column 0 is read for each row.
-                                names.Add(gridObj.GetItemName(row, 0));
+                                names.Add(grid.GetItemName(row, 0));
                             }
                             UpdateVariable(binder.ResultVariable, string.Join(",", names));
                             if (binder.PopulateItemIndexVariable)
-                                UpdateVariable(binder.IndexVariable, string.Join(",", items));
+                                UpdateVariable(binder.IndexVariable, string.Join(",", selectedRows));
                         }
                         else if (binder.Columns == ListItemQueryColumns.AllRows)
                         {
                             var regex = new System.Text.RegularExpressions.Regex("[^A-Za-z0-9_]");
                             var ds = new Types.DataSet();
-                            int i = 0;
-                            foreach (var header in gridObj.ColumnHeaders)
+                            foreach (var header in grid.ColumnHeaders)
                             {
-                                i++;
                                 string col = regex.Replace(header, "_");
                                 if (col.Length < 1 || System.Text.RegularExpressions.Regex.IsMatch(col, "^[0-9]"))
                                     col = "_" + col;
                                 ds.Columns.Add(col);
                             }
                             ds.Columns.Add("Index");
-                            foreach (var row in items)
+                            foreach (var row in selectedRows)
                             {
-                                var newR = ds.CreateRow();
-                                ds.Rows.Add(newR);
+                                var dataRow = ds.CreateRow();
+                                ds.Rows.Add(dataRow);
                                 // This loop runs over ColumnCount, not the header count. If
                                 // ColumnCount is larger than the header count, the last cell
                                 // written can overwrite Index before it is set again below.
-                                for (int j = 0; j < gridObj.ColumnCount; j++)
+                                for (int j = 0; j < grid.ColumnCount; j++)
                                 {
-                                    newR.Cells[j] = gridObj.GetItemName(row, j);
+                                    dataRow.Cells[j] = grid.GetItemName(row, j);
                                 }
-                                newR.Cells[ds.Columns.Count - 1] = row + 1;
+                                dataRow.Cells[ds.Columns.Count - 1] = row + 1;
                             }
                             CreateDataset(binder.ResultDataset, ds);
                         }

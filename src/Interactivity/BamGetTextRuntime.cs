@@ -30,10 +30,10 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
             var binder = (BamGetTextBinder)args.Binder;
 
             // get the variable to update
-            string rVar = binder.ResultVar;
+            string resultVariable = binder.ResultVar;
 
             // validate the variables
-            this.ValidateVariable(rVar);
+            this.ValidateVariable(resultVariable);
 
             using (var node = this.GetMatchingObject(binder))
             {
@@ -93,7 +93,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                 }
 
 
-                this.UpdateVariable(rVar, result);
+                this.UpdateVariable(resultVariable, result);
             }
         }
 

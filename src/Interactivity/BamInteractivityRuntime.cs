@@ -93,15 +93,15 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     }
 
                     // The predicate keeps the search running only while the task is not aborting.
-                    var preScreenVisibility = window.Find(binder.RGetMatchRules(), (node) => !this.IsTaskAborting, true).ToList();
+                    var matches = window.Find(binder.RGetMatchRules(), (node) => !this.IsTaskAborting, true).ToList();
 
-                    var onScreenVisibility = preScreenVisibility.Where(tempNode => tempNode.IsVisible).ToList();
+                    var visibleMatches = matches.Where(tempNode => tempNode.IsVisible).ToList();
                     // When every match reports itself invisible, matches whose parent path holds
                     // one of these marked segments are accepted as on screen.
-                    if (preScreenVisibility.Any() && !onScreenVisibility.Any())
-                        onScreenVisibility = preScreenVisibility.Where(n=>n.Properties.FirstOrDefault(a=>a.Name=="ParentPath" && (a.Value.Contains("50003|") || a.Value.Contains("50011|") || a.Value.Contains("50031|")|| a.Value.Contains("50008|"))) != null).ToList();
+                    if (matches.Any() && !visibleMatches.Any())
+                        visibleMatches = matches.Where(n=>n.Properties.FirstOrDefault(a=>a.Name=="ParentPath" && (a.Value.Contains("50003|") || a.Value.Contains("50011|") || a.Value.Contains("50031|")|| a.Value.Contains("50008|"))) != null).ToList();
 
-                    var foundOnScreenTarget = onScreenVisibility.FirstOrDefault();
+                    var foundOnScreenTarget = visibleMatches.FirstOrDefault();
 
                     if (foundOnScreenTarget != null)
                     {
@@ -118,7 +118,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     // An off-screen match is used only when the move-mouse step asks to scroll it
                     // into view, and the search then goes on to later windows, which can replace
                     // it.
-                    var foundOffScreenTarget = preScreenVisibility.FirstOrDefault();
+                    var foundOffScreenTarget = matches.FirstOrDefault();
 
                     if (foundOffScreenTarget != null)
                     {
@@ -169,19 +169,19 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                         continue;
                     }
 
-                    var preScreenVisibility = window.Find(binder.RGetMatchRules(), (node) => !this.IsTaskAborting, true).ToList();
+                    var matches = window.Find(binder.RGetMatchRules(), (node) => !this.IsTaskAborting, true).ToList();
 
-                    var onScreenVisibility = preScreenVisibility.Where(tempNode => tempNode.IsVisible).ToList();
+                    var visibleMatches = matches.Where(tempNode => tempNode.IsVisible).ToList();
                     // This list of parent-path markers is shorter than the one used by
                     // GetMatchingObject.
-                    if (preScreenVisibility.Any() && !onScreenVisibility.Any())
-                        onScreenVisibility = preScreenVisibility.Where(n => n.Properties.FirstOrDefault(a => a.Name == "ParentPath" && (a.Value.Contains("50003|") || a.Value.Contains("50011|") || a.Value.Contains("50031|"))) != null).ToList();
+                    if (matches.Any() && !visibleMatches.Any())
+                        visibleMatches = matches.Where(n => n.Properties.FirstOrDefault(a => a.Name == "ParentPath" && (a.Value.Contains("50003|") || a.Value.Contains("50011|") || a.Value.Contains("50031|"))) != null).ToList();
 
-                    targets = onScreenVisibility.ToList();
+                    targets = visibleMatches;
                     if (targets.Count == 0)
                     {
                         INode foundOffScreenTarget = null;
-                        if ((foundOffScreenTarget = preScreenVisibility.FirstOrDefault()) != null)
+                        if ((foundOffScreenTarget = matches.FirstOrDefault()) != null)
                         {
                             if (binder is BamMoveMouseToObjectBinder
                                 && ((BamMoveMouseToObjectBinder)binder).ScrollIntoView)

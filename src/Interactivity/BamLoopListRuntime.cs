@@ -138,8 +138,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                 // A node that is neither a list view nor a grid-that-is-not-a-table is refused.
                 if (rootNode is IListView)
                 {
-                    var table = rootNode as IListView;
-                    if (table == null)
+                    var listView = rootNode as IListView;
+                    if (listView == null)
                     {
                         rootNode.Dispose();
                         throw new ActivityException(ActiveAccessibilityError.ElementNotFound, R.ErrorObjectNotValid);
@@ -149,7 +149,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
                     // Items rejected by a pattern are disposed at once, because only the kept list
                     // is disposed in CleanUp.
-                    items = (from ISelectable node in table.Items
+                    items = (from ISelectable node in listView.Items
                              select (IListItem)node).
                              Where(item =>
                              {
@@ -173,17 +173,17 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
                     // Headers are captured here because ExecuteIteration sizes the dataset columns
                     // from them.
-                    colHeaders = table.ColumnHeaders.ToArray();
+                    colHeaders = listView.ColumnHeaders.ToArray();
 
                     if (binder.Sorting != LoopSort.NotSorted)
                     {
                         Log(R.SortingItems);
                         Progress = 65;
-                        items.Sort((a1, a2) =>
+                        items.Sort((left, right) =>
                         {
                             // This uses the culture-sensitive comparison. Reverse order negates
                             // the result, so equal texts stay equal.
-                            int ret = String.Compare(a1.Text, a2.Text);
+                            int ret = String.Compare(left.Text, right.Text);
                             return binder.Sorting == LoopSort.Forward ? ret : -ret;
                         });
                     }
@@ -229,9 +229,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     {
                         Log(R.SortingItems);
                         Progress = 65;
-                        gridItems.Sort((a1, a2) =>
+                        gridItems.Sort((left, right) =>
                         {
-                            int ret = String.Compare(a1.Text, a2.Text);
+                            int ret = String.Compare(left.Text, right.Text);
                             return binder.Sorting == LoopSort.Forward ? ret : -ret;
                         });
                     }
@@ -269,14 +269,14 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
             var s = (StateData)state.LoopParameter;
             var binder = (BamLoopListBinder)state.Binder;
 
-            IListItem _item = null;
-            IGridRow _gridItem = null;
+            IListItem item = null;
+            IGridRow gridRow = null;
 
             if (s.ItemsRows == null)
             {
                 //List
-                _item = s.Items[s.Index];
-                UpdateVariable(binder.ResultVariable, _item.Text);
+                item = s.Items[s.Index];
+                UpdateVariable(binder.ResultVariable, item.Text);
 
                 if (binder.PopulateDataset)
                 {
@@ -285,16 +285,15 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     #region DataSet Setup
                     // Any character other than a letter, digit or underscore becomes an
                     // underscore. For example, "Due Date" becomes "Due_Date".
-                    var input = new Regex("[^A-Za-z0-9_]");
+                    var invalidChars = new Regex("[^A-Za-z0-9_]");
                     string[] itemHeaders = s.ColumnHeaders;
-                    string[] columns = _item.Columns.ToArray();
+                    string[] columns = item.Columns.ToArray();
 
                     int length = itemHeaders.Length;
-                    int _index = s.Index;
 
                     foreach (var header in itemHeaders)
                     {
-                        var tempColumnName = input.Replace(header, "_");
+                        var tempColumnName = invalidChars.Replace(header, "_");
 
                         // Names that are empty or start with a digit get a leading underscore. For
                         // example, "1st" becomes "_1st" and an empty header becomes "_".
@@ -319,8 +318,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
                     // The index is 1-based and counts position in the filtered and sorted list.
                     // For example, the third item in the list gets 3.
-                    ActiveRow.Cells[length++] = _index + 1;
-                    ActiveRow.Cells[length++] = _item.IsSelected ? "YES" : "NO";
+                    ActiveRow.Cells[length++] = s.Index + 1;
+                    ActiveRow.Cells[length++] = item.IsSelected ? "YES" : "NO";
 
                     CreateDataset(binder.ResultDataset, ds);
                     #endregion
@@ -329,14 +328,14 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
             else
             {
                 //Grid
-                _gridItem = s.ItemsRows[s.Index];
+                gridRow = s.ItemsRows[s.Index];
 
                 // The variable gets every column joined with a trailing space. For example, "a b "
                 // for two columns.
                 var concatenated = new StringBuilder();
-                for (int i = 0; i < _gridItem.Grid.ColumnCount; i++)
+                for (int i = 0; i < gridRow.Grid.ColumnCount; i++)
                 {
-                    concatenated.Append(_gridItem.Grid.GetItemName(_gridItem.Index, i));
+                    concatenated.Append(gridRow.Grid.GetItemName(gridRow.Index, i));
                     concatenated.Append(" "); // Space seperator between columns
                 }
 
@@ -347,17 +346,17 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     DataSet ds = new DataSet();
 
                     #region DataSet Setup
-                    var input = new Regex("[^A-Za-z0-9_]");
+                    var invalidChars = new Regex("[^A-Za-z0-9_]");
                     string[] itemHeaders = s.ColumnHeaders;
 
                     int length = itemHeaders.Length;
                     // For grids, the reported index comes from the row's own index in the grid,
                     // not from its position in the loop.
-                    int _index = _gridItem.Index;
+                    int index = gridRow.Index;
 
                     foreach (var header in itemHeaders)
                     {
-                        var tempColumnName = input.Replace(header, "_");
+                        var tempColumnName = invalidChars.Replace(header, "_");
 
                         if (tempColumnName.Length < 1 || Regex.IsMatch(tempColumnName, "^[0-9]"))
                         {
@@ -374,13 +373,13 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     ds.Rows.Add(ActiveRow);
 
                     // Copy to dataset
-                    for (int idx = 0; idx < _gridItem.Grid.ColumnCount; idx++)
+                    for (int idx = 0; idx < gridRow.Grid.ColumnCount; idx++)
                     {
-                        ActiveRow.Cells[idx] = _gridItem.Grid.GetItemName(_gridItem.Index, idx);
+                        ActiveRow.Cells[idx] = gridRow.Grid.GetItemName(gridRow.Index, idx);
                     }
 
-                    ActiveRow.Cells[length++] = _index + 1;
-                    ActiveRow.Cells[length++] = _gridItem.IsSelected ? "YES" : "NO";
+                    ActiveRow.Cells[length++] = index + 1;
+                    ActiveRow.Cells[length++] = gridRow.IsSelected ? "YES" : "NO";
 
                     CreateDataset(binder.ResultDataset, ds);
                     #endregion

@@ -102,8 +102,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
                     if (shouldAddItem)
                     {
-                        ITreeItem _t = (item as ITreeItem);
-                        flatList.Add(new CachedTreeItem(_t));
+                        flatList.Add(new CachedTreeItem(item as ITreeItem));
                     }
 
                     // Recurse
@@ -239,9 +238,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                 Log(R.SortingItems);
                 Progress = 65;
 
-                items.Sort((a1, a2) =>
+                items.Sort((left, right) =>
                 {
-                    int ret = String.Compare(a1.Text, a2.Text);
+                    int ret = String.Compare(left.Text, right.Text);
                     return binder.Sorting == LoopSort.Forward ? ret : -ret;
                 });
             }
@@ -261,18 +260,18 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
             var s = (StateData)state.LoopParameter;
             var binder = (BamLoopTreeBinder)state.Binder;
 
-            var _item = s.Items[s.Index];
+            var item = s.Items[s.Index];
 
-            UpdateVariable(binder.ResultVariable, _item.Text);
+            UpdateVariable(binder.ResultVariable, item.Text);
 
             if (binder.IsItemLevelVariableSet)
-                UpdateVariable(binder.ItemLevelVariable, _item.IndentLevel);
+                UpdateVariable(binder.ItemLevelVariable, item.IndentLevel);
 
             if (binder.PopulateDataset)
             {
                 // Each pass replaces the dataset with a single row describing the current item.
                 DataSet dataSet = new DataSet(new[] { "Level", "Text", "Index", "ParentText", "ParentIndex", "IsExpanded" });
-                dataSet.AddRow(_item.IndentLevel, _item.Text, _item.Index, _item.ParentItemText, _item.ParentItemIndex, _item.IsExpanded);
+                dataSet.AddRow(item.IndentLevel, item.Text, item.Index, item.ParentItemText, item.ParentItemIndex, item.IsExpanded);
 
                 CreateDataset(binder.ResultDataset, dataSet);
             }

@@ -22,12 +22,12 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
         {
             var binder = (BamSelectBinder)args.Binder;
 
-            using (var obj = GetMatchingObject(binder))
+            using (var node = GetMatchingObject(binder))
             {
                 if (IsTaskAborting) throw new AmAbortException();
 
-                var selObj = obj as ISelectable;
-                if (selObj == null) throw new ActivityException((int) ActiveAccessibilityError.ObjectNotValid, R.ErrorObjectNotValid);
+                var selectable = node as ISelectable;
+                if (selectable == null) throw new ActivityException((int) ActiveAccessibilityError.ObjectNotValid, R.ErrorObjectNotValid);
                 Log(R.SelectingItem);
                 try
                 {   
@@ -45,7 +45,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     }
 
                     // Only selection is set to true here; this step never deselects.
-                    selObj.IsSelected = true;
+                    selectable.IsSelected = true;
                 }
                 catch
                 {

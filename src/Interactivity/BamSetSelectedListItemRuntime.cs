@@ -47,15 +47,14 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                 this.Progress = 65;
 
                 // we need a list view or a grid
-                object obj = node as INode;
-                if (obj is IListView)
+                if (node is IListView)
                 {
-                    IListView listView = obj as IListView;
+                    IListView listView = node as IListView;
                     IListItem firstMatchingItem = null;
 
-                    bool foundMatch = false;
+                    bool anyMatchFound = false;
                     bool anySelected = false;
-                    bool matchFound;
+                    bool itemMatches;
 
                     int index = 0;
                     // Items are copied to a list so the finally block can dispose every one, even
@@ -65,7 +64,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     {
                         foreach (var item in items)
                         {
-                            matchFound = false;
+                            itemMatches = false;
                             // Incremented before the compare, so the index being matched is
                             // one-based: rIndex 1 selects the first item.
                             index++;
@@ -75,13 +74,13 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
                             // check for a match
                             if (binder.SelectionMode == ListItemSelectionMode.SELECT_BLANK)
-                                matchFound = true;
+                                itemMatches = true;
                             else if (binder.SelectionMode == ListItemSelectionMode.INDEX)
-                                matchFound = (index == rIndex);
+                                itemMatches = (index == rIndex);
                             else if (binder.SelectionMode == ListItemSelectionMode.SELECT_EXACT)
-                                matchFound = rPattern.IsMatch(item.Text ?? "");
+                                itemMatches = rPattern.IsMatch(item.Text ?? "");
                             else if (binder.SelectionMode == ListItemSelectionMode.SELECT_SUBSTRING)
-                                matchFound = rPattern.IsMatch(item.Text ?? "");
+                                itemMatches = rPattern.IsMatch(item.Text ?? "");
                             else if (binder.SelectionMode == ListItemSelectionMode.SELECT_FIRST)
                             {
                                 // First mode only remembers the first matching item here and
@@ -89,13 +88,13 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                                 if (firstMatchingItem == null && rPattern.IsMatch(item.Text ?? ""))
                                 {
                                     firstMatchingItem = item;
-                                    foundMatch = true;
+                                    anyMatchFound = true;
                                 }
                             }
 
-                            if (matchFound)
+                            if (itemMatches)
                             {
-                                foundMatch = true;
+                                anyMatchFound = true;
 
                                 this.Muffle(() =>
                                 {
@@ -131,7 +130,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                         }
 
                         // Blank mode never fails here, even on an empty list.
-                        if (!foundMatch)
+                        if (!anyMatchFound)
                         {
                             if (binder.SelectionMode == ListItemSelectionMode.SELECT_EXACT
                                 || binder.SelectionMode == ListItemSelectionMode.SELECT_FIRST
@@ -168,18 +167,18 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     finally
                     {
                         foreach (var listItem in items)
-                            ((IDisposable)listItem).Dispose();
+                            listItem.Dispose();
                     }
                 }
 
-                else if (obj is IGrid && !(obj is ITable))
+                else if (node is IGrid && !(node is ITable))
                 {
-                    IGrid grid = obj as IGrid;
+                    IGrid grid = node as IGrid;
                     IGridRow firstMatchingItem = null;
 
-                    bool foundMatch = false;
+                    bool anyMatchFound = false;
                     bool anySelected = false;
-                    bool matchFound;
+                    bool rowMatches;
                     int row;
 
                     int index = 0;
@@ -188,7 +187,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                     {
                         foreach (var item in rows)
                         {
-                            matchFound = false;
+                            rowMatches = false;
                             // row keeps the zero-based position used to read cells, while index
                             // becomes the one-based position compared with rIndex.
                             row = index;
@@ -202,7 +201,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                             // Match on Row index. No need to look at the column values
                             if (binder.SelectionMode == ListItemSelectionMode.SELECT_BLANK || (binder.SelectionMode == ListItemSelectionMode.INDEX && (rIndex == index)))
                             {
-                                matchFound = true;
+                                rowMatches = true;
                             }
                             // Get the Text from all columns and match against regex pattern
                             else
@@ -217,14 +216,14 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                                     {
                                         if (rPattern.IsMatch(grid.GetItemName(row, c)))
                                         {
-                                            matchFound = true;
+                                            rowMatches = true;
                                             if (binder.SelectionMode == ListItemSelectionMode.SELECT_FIRST)
                                             {
                                                 // In first mode the match is deferred, as in the
                                                 // list branch, and the first matching row wins.
-                                                matchFound = false;
+                                                rowMatches = false;
                                                 firstMatchingItem = firstMatchingItem ?? item;
-                                                foundMatch = true;
+                                                anyMatchFound = true;
                                             }
                                             break;
                                         }
@@ -232,9 +231,9 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                                 }
                             }
 
-                            if (matchFound)
+                            if (rowMatches)
                             {
-                                foundMatch = true;
+                                anyMatchFound = true;
 
                                 this.Muffle(() =>
                                 {
@@ -264,7 +263,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                             }
                         }
 
-                        if (!foundMatch)
+                        if (!anyMatchFound)
                         {
                             if (binder.SelectionMode == ListItemSelectionMode.SELECT_EXACT
                                 || binder.SelectionMode == ListItemSelectionMode.SELECT_FIRST
@@ -303,7 +302,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                         // Rows are disposed on every path, including when no match is found or a
                         // selection throws.
                         foreach (var gridRow in rows)
-                            ((IDisposable)gridRow).Dispose();
+                            gridRow.Dispose();
                     }
                 }
                 else

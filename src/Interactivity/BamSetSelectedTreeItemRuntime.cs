@@ -41,21 +41,21 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
             // null means any depth matches. Otherwise only items whose IndentLevel equals this
             // value are considered.
             int? indent = null;
-            string indntVar = null;
+            string indentVariable = null;
             if (binder.SetIndentVariable)
             {
-                indntVar = binder.IndentVariable;
-                ValidateVariable(indntVar);
+                indentVariable = binder.IndentVariable;
+                ValidateVariable(indentVariable);
             }
 
             if (binder.RequireIndent)
                 indent = binder.RIndentLevel;
-            using (var obj = GetMatchingObject(binder))
+            using (var node = GetMatchingObject(binder))
             {
                 if (IsTaskAborting) throw new AmAbortException();
 
-                var tvObj = obj as ITreeView;
-                if (tvObj == null)
+                var treeView = node as ITreeView;
+                if (treeView == null)
                     throw new ActivityException((int)ActiveAccessibilityError.ObjectNotValid, R.ErrorObjectNotValid);
 
                 ITreeItem lastMatch = null;
@@ -63,18 +63,18 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
                 try
                 {
-                    FlattenItems(tvObj, flatTree);
+                    FlattenItems(treeView, flatTree);
                     foreach (var item in flatTree)
                     {
-                        var dent = item.IndentLevel;
+                        var level = item.IndentLevel;
                         // A null item text is matched as an empty string, so the pattern never
                         // receives null.
-                        if (binder.SelectionMode == TreeItemSelectionMode.First && pattern.IsMatch(item.Text ?? "") && (indent == null || indent == dent))
+                        if (binder.SelectionMode == TreeItemSelectionMode.First && pattern.IsMatch(item.Text ?? "") && (indent == null || indent == level))
                         {
                             lastMatch = item;
                             break;
                         }
-                        if (binder.SelectionMode == TreeItemSelectionMode.Last && pattern.IsMatch(item.Text ?? "") && (indent == null || indent == dent))
+                        if (binder.SelectionMode == TreeItemSelectionMode.Last && pattern.IsMatch(item.Text ?? "") && (indent == null || indent == level))
                         {
                             lastMatch = item;
                         }
@@ -98,8 +98,8 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
 
                     // The depth written comes from the selected item, which matters when no indent
                     // level was required.
-                    if(indntVar != null)
-                        UpdateVariable(indntVar, lastMatch.IndentLevel);
+                    if(indentVariable != null)
+                        UpdateVariable(indentVariable, lastMatch.IndentLevel);
                 }
                 finally
                 {

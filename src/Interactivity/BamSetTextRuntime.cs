@@ -23,25 +23,25 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
         {
             var binder = (BamSetTextBinder)args.Binder;
             var text = binder.RText;
-            using (var obj = GetMatchingObject(binder))
+            using (var node = GetMatchingObject(binder))
             {
                 if (IsTaskAborting) throw new AmAbortException();
 
                 // This must run before the cast and the write, because it chooses which text
                 // property of the element Text will set.
-                obj.SetInnerText(binder.IsInnerText);
+                node.SetInnerText(binder.IsInnerText);
 
-                var etObj = obj as IEditableText;
-                if (etObj == null) throw new ActivityException((int) ActiveAccessibilityError.ObjectNotValid, R.ErrorObjectNotValid);
+                var editable = node as IEditableText;
+                if (editable == null) throw new ActivityException((int) ActiveAccessibilityError.ObjectNotValid, R.ErrorObjectNotValid);
 
                 // Focus is given before the write so that the target window accepts the input.
                 if (binder.IsFocusEnabled)
-                    FocusWindow(obj.Window.Handle);
+                    FocusWindow(node.Window.Handle);
 
                 Log(R.SettingText);
                 try
                 {
-                    etObj.Text = text;
+                    editable.Text = text;
                 }
                 catch
                 {
@@ -51,7 +51,7 @@ namespace BelveNex.Plugins.Dissection.Runtime.Activities.Interactivity
                         // If the direct write fails, a combo box falls back to selecting the first
                         // item whose text matches, ignoring case. Errors in this fallback are
                         // swallowed so that the general CannotSetState error is raised instead.
-                        var cbo = obj as IComboBox;
+                        var cbo = node as IComboBox;
                         if (cbo != null)
                         {
                             foreach (var item in cbo.Items)
