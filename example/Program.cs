@@ -119,18 +119,18 @@ namespace Example
 
         private static object FromElement(Type type, XElement element)
         {
-            var item = type.IsArray ? type.GetElementType()
+            var itemType = type.IsArray ? type.GetElementType()
                 : type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>) ? type.GetGenericArguments()[0] : null;
-            if (item != null)
+            if (itemType != null)
             {
-                var values = element.Elements().Select(e => FromElement(item, e)).ToList();
+                var values = element.Elements().Select(e => FromElement(itemType, e)).ToList();
                 if (!type.IsArray)
                 {
                     var list = (IList)Activator.CreateInstance(type);
                     values.ForEach(v => list.Add(v));
                     return list;
                 }
-                var array = Array.CreateInstance(item, values.Count);
+                var array = Array.CreateInstance(itemType, values.Count);
                 for (var i = 0; i < values.Count; i++) array.SetValue(values[i], i);
                 return array;
             }

@@ -135,8 +135,8 @@ namespace BelveNex.Plugins.Dissection.Shelob.Adapters.Selenium
         /// <summary>Starts the driver program found on the PATH, quietly, and makes a driver with it.</summary>
         private IWebDriver WithService(Func<DriverService, IWebDriver> create)
         {
-            var driver = FindOnPath(DriverNames) ?? throw new FileNotFoundException($"No {string.Join(" or ", DriverNames)} on the PATH.");
-            service = CreateService(Path.GetDirectoryName(driver), Path.GetFileName(driver));
+            var driverPath = FindOnPath(DriverNames) ?? throw new FileNotFoundException($"No {string.Join(" or ", DriverNames)} on the PATH.");
+            service = CreateService(Path.GetDirectoryName(driverPath), Path.GetFileName(driverPath));
             service.HideCommandPromptWindow = true;
             service.SuppressInitialDiagnosticInformation = true;
             try
